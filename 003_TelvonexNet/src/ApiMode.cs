@@ -1,0 +1,11 @@
+namespace Telvonex.Net
+{
+    /// <summary>
+    /// Protocol family used to talk to a device.
+    /// </summary>
+    public enum ApiMode
+    {
+        Vapix,
+        Onvif
+    }
+}

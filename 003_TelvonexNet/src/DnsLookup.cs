@@ -1,0 +1,69 @@
+using System;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using System.Threading.Tasks;
+
+using Telvonex.Core.Logging;
+using Telvonex.Net;
+
+namespace Telvonex.Net
+{
+    using Logger = Telvonex.Core.Logging.Log;
+
+    public class DnsLookup : IDnsLookup
+    {
+        public async Task<IPAddress> GetIpAddressAsync(string hostName, CancellationToken ct)
+        {
+            ct.ThrowIfCancellationRequested();
+
+            IPHostEntry entry;
+            IPHostEntry entryLocalhost;
+            try
+            {
+                entry = await Dns.GetHostEntryAsync(hostName).WithCancellation(ct);
+                entry.AddressList = IPAddressValidator.FilterOutIPv6(entry.AddressList).ToArray();
+
+                // This lookup is synchronous and does not observe ct.
+                entryLocalhost = Dns.GetHostEntry(Dns.GetHostName());
+                entryLocalhost.AddressList = IPAddressValidator.FilterOutIPv6(entryLocalhost.AddressList).ToArray();
+            }
+            catch (SocketException e)
+            {
+                // Only SocketException is wrapped as ResolveHostNameException; other exceptions
+                // propagate unchanged.
+                Logger.Warn("Unable to look up hostname {0}", e);
+                throw new ResolveHostNameException("The provided hostname can not be resolved to an IP address.", e);
+            }
+
+            // Either list being empty after filtering counts as unresolvable.
+            if (entry.AddressList.Length == 0 || entryLocalhost.AddressList.Length == 0)
+            {
+                Logger.Warn("List is empty");
+                throw new ResolveHostNameException("The provided hostname can not be resolved to an IP address.");
+            }
+
+            foreach (var address in entryLocalhost.AddressList)
+            {
+                foreach (var compareAddress in entry.AddressList)
+                {
+                    if (address.Equals(compareAddress))
+                    {
+                        Logger.Info("Found match returning local address");
+                        return IPAddress.Loopback;
+                    }
+                }
+            }
+
+            if (entry.AddressList[0] == null || entry.AddressList[0].Equals(IPAddress.None))
+            {
+                Logger.Info("Could not resolve address {0}", hostName);
+                throw new ResolveHostNameException("The provided hostname can not be resolved to an IP address.");
+            }
+
+            Logger.Info("Returning IP address " + entry.AddressList[0]);
+            return entry.AddressList[0];
+        }
+    }
+}

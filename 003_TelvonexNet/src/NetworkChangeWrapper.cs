@@ -1,0 +1,52 @@
+using System;
+using System.Net.NetworkInformation;
+
+using Telvonex.Core.Logging;
+
+namespace Telvonex.Net
+{
+    public class NetworkChangeWrapper : INetworkChange
+    {
+        private event EventHandler<EventArgs> NetworkChangedImpl;
+        /// <summary>
+        /// Merges address and availability changes into one event raised with EventArgs.Empty.
+        /// </summary>
+        public event EventHandler<EventArgs> NetworkChanged
+        {
+            // Each add and remove also attaches or detaches the static NetworkChange handlers
+            // alongside the subscriber.
+            add
+            {
+                NetworkChangedImpl += value;
+                NetworkChange.NetworkAddressChanged += NetworkAddressChanged;
+                NetworkChange.NetworkAvailabilityChanged += NetworkAvailabilityChanged;
+            }
+
+            remove
+            {
+                NetworkChangedImpl -= value;
+                NetworkChange.NetworkAddressChanged -= NetworkAddressChanged;
+                NetworkChange.NetworkAvailabilityChanged -= NetworkAvailabilityChanged;
+            }
+        }
+
+        private void NetworkAddressChanged(object sender, EventArgs e)
+        {
+            Log.Debug("Network address changed");
+            OnNetworkChanged();
+        }
+
+        private void NetworkAvailabilityChanged(object sender, NetworkAvailabilityEventArgs e)
+        {
+            Log.Debug("Network availability changed");
+            OnNetworkChanged();
+        }
+
+        private void OnNetworkChanged()
+        {
+            // Copied to a local so one snapshot of subscribers is invoked.
+            var handler = NetworkChangedImpl;
+            handler?.Invoke(this, EventArgs.Empty);
+        }
+    }
+}
