@@ -32,7 +32,7 @@ namespace Telvonex.Net
             MonitorNumberOfRequestsAsync().FailOnFaulted();
         }
 
-        public Task<TResult> ThrottleAsync<TResult>(Func<Task<TResult>> taskFunction, TaskPriority priority = TaskPriority.Normal)
+        public Task<TResult> ThrottleAsync<TResult>(Func<Task<TResult>> taskFunction, TaskPriority priority = TaskPriority.Medium)
         {
             return Log.Context(() =>
             {
@@ -57,7 +57,7 @@ namespace Telvonex.Net
             });
         }
 
-        public Task ThrottleAsync(Func<Task> taskFunction, TaskPriority priority = TaskPriority.Normal)
+        public Task ThrottleAsync(Func<Task> taskFunction, TaskPriority priority = TaskPriority.Medium)
         {
             return Log.Context(() =>
             {

@@ -399,14 +399,14 @@ namespace Telvonex.Net
                 throw new FormatException("Invalid mask number (0-32): " + address + "/" + subnetMask);
             }
 
-            // The IPv4 bytes are read in little-endian order, so the first octet becomes the
-            // lowest bits. Low-bit shifts here therefore act on the leading octets: maskFirst
-            // keeps the network part and maskLast sets the host part.
-            uint ip = BitConverter.ToUInt32(first.GetAddressBytes(), 0);
+            // The address is read big-endian, so the first octet holds the highest bits and the
+            // prefix is the top bits: maskFirst keeps the network part and maskLast sets the host
+            // part, whether or not the prefix ends on an octet.
+            uint ip = IPToReversedUInt(first);
             // C# only uses the low 5 bits of a shift count on uint, so a shift of 32 would move
             // nothing; that is why /0 and /32 are handled separately below.
-            uint maskFirst = uint.MaxValue >> (32 - subnet);
-            uint maskLast = uint.MaxValue << subnet;
+            uint maskFirst = uint.MaxValue << (32 - subnet);
+            uint maskLast = uint.MaxValue >> subnet;
 
             if (subnet == 0)
             {
@@ -418,8 +418,8 @@ namespace Telvonex.Net
                 maskLast = 0;
             }
 
-            First = new IPAddress(ip & maskFirst);
-            Last = new IPAddress(ip | maskLast);
+            First = ReversedUIntToIP(ip & maskFirst);
+            Last = ReversedUIntToIP(ip | maskLast);
         }
 
         private void ParseTwoRange(string firstInRange, string lastInRange)

@@ -82,16 +82,14 @@ namespace AcsCore.AsfExport
         [SuppressMessage("Microsoft.Globalization", "CA1303:Do not pass literals as localized parameters", MessageId = "System.Activator.CreateInstance(System.Type)", Justification = "Guid has no meaning to localize")]
         public static bool CheckRecordingCapability()
         {
-            // The COM object is released at once because it is only used to probe for the Windows
-            // Media Format runtime.
-            var fileWriter = (TelvonexFileWriter)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("FFBCF410-CF16-4391-AB6C-B5613061EDA8")));
+            // The writer is only used to probe for the Windows Media Format runtime.
+            var fileWriter = new TelvonexFileWriter();
             var recordingIsSupported = fileWriter.CheckRecordingCapability();
-            Marshal.FinalReleaseComObject(fileWriter);
             return recordingIsSupported;
         }
 
         /// <summary>
-        /// Creates a COM object for the TELVONEX File Writer. 
+        /// Creates the TELVONEX File Writer. 
         /// </summary>
         /// <exception cref="InvalidOperationException">if started more than once or stop has been called</exception>
         /// <exception cref="InvalidOperationException">if Windows Media Format Runtime is not available</exception>
@@ -103,11 +101,11 @@ namespace AcsCore.AsfExport
                 throw new InvalidOperationException("Cannot start when state is " + state);
             }
 
-            // The state is set before the COM object is created, so if creation or the capability
+            // The state is set before the writer is created, so if creation or the capability
             // check throws, Start cannot be called again and Stop will still try to end recording.
             state = State.Started;
 
-            telvonexFileWriter = (TelvonexFileWriter)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("FFBCF410-CF16-4391-AB6C-B5613061EDA8")));
+            telvonexFileWriter = new TelvonexFileWriter();
 
             if (!telvonexFileWriter.CheckRecordingCapability())
             {
@@ -162,16 +160,14 @@ namespace AcsCore.AsfExport
 
             try
             {
-                // A COMException while finalising is only logged, so the COM object is still
-                // released and a partly written file is kept.
+                // A COMException while finalising is only logged, so a partly written file is
+                // kept.
                 telvonexFileWriter.EndRecording();
             }
             catch (COMException e)
             {
                 log.Warn("Error when finalizing file. {0}", e);
             }
-
-            Marshal.FinalReleaseComObject(telvonexFileWriter);
         }
 
         /// <summary>

@@ -3,7 +3,6 @@ namespace AcsCore.MediaFileFormat
 	using System;
 
 	using Telvonex.Core.Contracts;
-	using Telvonex.Core.Extensions.Logging;
 	using Telvonex.Core.Logging;
 	using Telvonex.MediaStreaming;
 

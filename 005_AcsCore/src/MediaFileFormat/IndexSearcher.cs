@@ -6,7 +6,6 @@ namespace AcsCore.MediaFileFormat
 	using System.Linq;
 
 	using Telvonex.Core.Contracts;
-	using Telvonex.Core.Extensions.Logging;
 	using Telvonex.Core.Logging;
 	using Telvonex.MediaStreaming;
 
@@ -116,7 +115,7 @@ namespace AcsCore.MediaFileFormat
 					CultureInfo.InvariantCulture,
 					"time ({0}) must be within sectionHeader interval ({1} - {2})", time, sectionHeader.StartTime,
 					sectionHeader.StopTime);
-				throw new MediaException("time", time, errorMessage);
+				throw new MediaException(errorMessage);
 			}
 
 			Int64 frameOffset = sectionHeader.FrameHeadersOffset;

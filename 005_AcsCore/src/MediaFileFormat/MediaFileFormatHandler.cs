@@ -251,7 +251,9 @@ namespace AcsCore.MediaFileFormat
         /// </summary>
         private static void CheckMajorFormat(MajorFormat majorFormat)
         {
-            if (majorFormat != MajorFormat.Metadata &&
+            if (majorFormat != MajorFormat.MediaType &&
+                majorFormat != MajorFormat.Configuration &&
+                majorFormat != MajorFormat.Metadata &&
                 majorFormat != MajorFormat.Audio &&
                 majorFormat != MajorFormat.Video &&
                 majorFormat != MajorFormat.Unknown &&

@@ -5,7 +5,7 @@ using Telvonex.MediaStreaming;
 
 namespace AcsCore.MediaFileFormat
 {
-    public class MultipleFileReader : IMediaFrameReadFilter
+    public class MultipleFileReader : IMediaFrameReadFilter, ISourceFilter
     {
         private readonly ILog log = Log.Create();
         private readonly IRecordingStreamSearcher recordingStreamSearcher;

@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics.CodeAnalysis;
 using Telvonex.MediaStreaming;
 using Telvonex.MediaStreaming.RtspClient;
+using HttpConnection = Telvonex.MediaStreaming.RtspClient.HttpConnection;
 
 namespace AcsCore.VapixMediaStreaming
 {

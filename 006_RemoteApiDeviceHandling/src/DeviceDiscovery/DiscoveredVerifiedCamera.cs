@@ -51,10 +51,7 @@ namespace RemoteApi.DeviceHandling.DeviceDiscovery
 		{
 		}
 
-		/// <summary>
-		/// Name has no DataMember attribute. The class carries DataContract, so Name is never
-		/// serialized and always arrives null on the other side.
-		/// </summary>
+		[DataMember]
 		public string Name { get; set; }
 	}
 }

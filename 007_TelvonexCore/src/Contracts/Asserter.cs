@@ -21,6 +21,11 @@ namespace Telvonex.Core.Contracts
             throw FailException(format, args);
         }
 
+        public static Exception FailException()
+        {
+            return new InvalidOperationException("Assertion failed.");
+        }
+
         public static Exception FailException(string format, params object[] args)
         {
             return new InvalidOperationException(string.Format(CultureInfo.InvariantCulture, format, args));

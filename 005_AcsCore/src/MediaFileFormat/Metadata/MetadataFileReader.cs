@@ -433,9 +433,9 @@ namespace AcsCore.MediaFileFormat.Metadata
                 Stream metadataStream;
                 try
                 {
-                    // Searching from the last frame time keeps playback going into the file that
-                    // follows the current one.
-                    metadataStream = this.metadataStreamSearcher.GetMetadataStream(this.latestFrameTime);
+                    // Searching from just after the last frame time keeps playback going into the
+                    // file that follows the current one, not the current one again.
+                    metadataStream = this.metadataStreamSearcher.GetMetadataStream(this.latestFrameTime.AddTicks(1));
                 }
                 catch (IOException e)
                 {
@@ -451,8 +451,8 @@ namespace AcsCore.MediaFileFormat.Metadata
 
                 this.LoadFileReader(metadataStream);
 
-                // Important to search for the latest read, so we can continue in our sequence.
-                this.metadataFormatReader.SetStartTime(this.latestFrameTime);
+                // Continue just after the latest read, so the last frame is not returned again.
+                this.metadataFormatReader.SetStartTime(this.latestFrameTime.AddTicks(1));
 
                 return this.metadataFormatReader.GetFrame();
             }

@@ -1,0 +1,13 @@
+using System;
+
+namespace Telvonex.Net.Ssdp.Private.Client
+{
+    internal interface ISsdpPassiveSearchClient : IDisposable
+    {
+        event EventHandler<SsdpDeviceNotifyEventArgs> DeviceFound;
+
+        void StartSearch();
+
+        void StopSearch();
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace Telvonex.Net.Ssdp.Private.Client
+{
+    internal interface ISsdpSearchValues
+    {
+        TimeSpan GetDefaultDelayBetweenSearchPackets();
+
+        TimeSpan GetMaxDefaultSearchWaitTime();
+    }
+}
