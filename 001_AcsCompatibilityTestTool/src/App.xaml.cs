@@ -14,7 +14,6 @@ using Telvonex.UI.Mvvm;
 using Telvonex.UI.Mvvm.ConcurrentObservableCollection;
 using NuGet;
 using Squirrel;
-using Telvonex.Core.Extensions;
 
 namespace AcsCompatibilityTestTool
 {

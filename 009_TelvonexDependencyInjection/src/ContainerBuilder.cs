@@ -78,13 +78,44 @@ namespace Telvonex.DependencyInjection
 
         private bool IsComponent(Type type)
         {
+            try
+            {
+                return IsComponentType(type);
+            }
+            catch (TypeLoadException)
+            {
+                // Mono hands out types whose field or base types cannot load (WPF is missing
+                // there); they fail on first inspection and are skipped like unloadable types.
+                return false;
+            }
+        }
+
+        private bool IsComponentType(Type type)
+        {
             return type.IsClass
                    && !type.IsAbstract
                    && !typeof(Delegate).IsAssignableFrom(type)
                    && !typeof(Attribute).IsAssignableFrom(type)
-                   && !type.IsDefined(typeof(CompilerGeneratedAttribute), false)
+                   && !IsCompilerGenerated(type)
                    && !excludedTypes.Contains(type)
                    && type.GetConstructors().Length > 0;
+        }
+
+        /// <summary>
+        /// A type the compiler made, or one nested in such a type: the state machine of an async
+        /// lambda carries no mark of its own (Debug builds make it a class).
+        /// </summary>
+        private static bool IsCompilerGenerated(Type type)
+        {
+            for (; type != null; type = type.DeclaringType)
+            {
+                if (type.IsDefined(typeof(CompilerGeneratedAttribute), false))
+                {
+                    return true;
+                }
+            }
+
+            return false;
         }
 
         private void Register(Type type)

@@ -52,6 +52,12 @@ namespace Telvonex.MediaStreaming
         /// </summary>
         public bool IsInvalid { get; internal set; }
 
+        /// <summary>
+        /// Why the stream ended, for an end-of-stream frame.
+        /// </summary>
+        public EndOfStreamDescription EndOfStreamDescription =>
+            MajorFormat == MajorFormat.EndOfStream && data.Length >= 4 ? (EndOfStreamDescription)BitConverter.ToInt32(data, 0) : EndOfStreamDescription.Default;
+
         public static MediaFrame CreateEndOfStreamFrame()
         {
             return CreateEndOfStreamFrame(EndOfStreamDescription.Default);

@@ -1,5 +1,5 @@
 using System;
-using System.IO;
+using System.Linq;
 
 namespace Telvonex.MediaStreaming
 {
@@ -11,11 +11,6 @@ namespace Telvonex.MediaStreaming
     {
         public VideoTransformationMatrix(float[] elements)
         {
-            if (elements == null || elements.Length != 9)
-            {
-                throw new ArgumentException("A transformation matrix has 9 elements.", nameof(elements));
-            }
-
             Elements = elements;
         }
 
@@ -23,53 +18,25 @@ namespace Telvonex.MediaStreaming
     }
 
     /// <summary>
-    /// The description carried by a RawVideoRgb24 frame: width and height (32-bit integers),
-    /// then optionally the 9 elements of the transformation matrix (32-bit floats).
+    /// The description a RawVideoRgb24 frame starts with: the 9 elements (32-bit floats) of the
+    /// transformation matrix, or nothing when there is none.
     /// </summary>
     public class VideoInfo
     {
-        private VideoInfo(int width, int height, VideoTransformationMatrix transformationMatrix)
-        {
-            Width = width;
-            Height = height;
-            TransformationMatrix = transformationMatrix;
-        }
-
-        public int Width { get; }
-
-        public int Height { get; }
-
-        /// <summary>
-        /// Null when the frame carries no matrix.
-        /// </summary>
-        public VideoTransformationMatrix TransformationMatrix { get; }
+        public VideoTransformationMatrix TransformationMatrix { get; private set; }
 
         public static VideoInfo FromMediaFrame(MediaFrame mediaFrame)
         {
-            var data = mediaFrame.GetData();
-            if (mediaFrame.MajorFormat != MajorFormat.RawVideoRgb24 || data.Length < 8)
+            if (mediaFrame.MajorFormat != MajorFormat.RawVideoRgb24)
             {
                 throw new MediaException("Frame {0} holds no video information.", mediaFrame);
             }
 
-            using (var reader = new BinaryReader(new MemoryStream(data)))
+            var data = mediaFrame.GetData();
+            return new VideoInfo
             {
-                var width = reader.ReadInt32();
-                var height = reader.ReadInt32();
-                VideoTransformationMatrix matrix = null;
-                if (data.Length >= 8 + (9 * 4))
-                {
-                    var elements = new float[9];
-                    for (var i = 0; i < elements.Length; i++)
-                    {
-                        elements[i] = reader.ReadSingle();
-                    }
-
-                    matrix = new VideoTransformationMatrix(elements);
-                }
-
-                return new VideoInfo(width, height, matrix);
-            }
+                TransformationMatrix = data.Length < 36 ? null : new VideoTransformationMatrix(Enumerable.Range(0, 9).Select(i => BitConverter.ToSingle(data, i * 4)).ToArray()),
+            };
         }
     }
 }

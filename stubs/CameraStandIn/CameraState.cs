@@ -17,6 +17,13 @@ namespace CameraStandIn
         public string AudioSourceConfigurationToken { get; set; }
 
         public string AudioEncoderConfigurationToken { get; set; }
+
+        public string PtzConfigurationToken { get; set; }
+
+        /// <summary>
+        /// A fixed profile (the camera's own) cannot be deleted.
+        /// </summary>
+        public bool Fixed { get; set; }
     }
 
     internal sealed class VideoEncoderState
@@ -44,5 +51,42 @@ namespace CameraStandIn
         public static readonly ConcurrentDictionary<string, MediaProfileState> Profiles = new ConcurrentDictionary<string, MediaProfileState>();
 
         public static readonly ConcurrentDictionary<string, VideoEncoderState> VideoEncoders = new ConcurrentDictionary<string, VideoEncoderState>();
+
+        // The camera's fixed parts: one video source, a microphone, a speaker and a PTZ node.
+        public const string VideoSourceToken = "VideoSource_1";
+
+        public const string VideoSourceConfigurationToken = "VideoSourceConfig_1";
+
+        public const string AudioSourceToken = "AudioSource_1";
+
+        public const string AudioSourceConfigurationToken = "AudioSourceConfig_1";
+
+        /// <summary>
+        /// The microphone's encoder: G.711 (mu-law), 8 kHz, mono.
+        /// </summary>
+        public const string AudioEncoderConfigurationToken = "AudioEncoderConfig_1";
+
+        public const string AudioOutputToken = "AudioOutput_1";
+
+        public const string PtzNodeToken = "PTZNode_1";
+
+        public const string PtzConfigurationToken = "PTZConfig_1";
+
+        static CameraState()
+        {
+            VideoEncoders["VideoEncoderConfig_1"] = new VideoEncoderState { Token = "VideoEncoderConfig_1", Encoding = "H264", Width = 1280, Height = 720, FrameRateLimit = 30, Quality = 5, GovLength = 32 };
+            VideoEncoders["VideoEncoderConfig_2"] = new VideoEncoderState { Token = "VideoEncoderConfig_2", Encoding = "JPEG", Width = 640, Height = 480, FrameRateLimit = 15, Quality = 5 };
+            Profiles["Profile_1"] = new MediaProfileState
+            {
+                Token = "Profile_1",
+                Name = "Profile_1",
+                Fixed = true,
+                VideoSourceConfigurationToken = VideoSourceConfigurationToken,
+                VideoEncoderConfigurationToken = "VideoEncoderConfig_1",
+                AudioSourceConfigurationToken = AudioSourceConfigurationToken,
+                AudioEncoderConfigurationToken = AudioEncoderConfigurationToken,
+                PtzConfigurationToken = PtzConfigurationToken,
+            };
+        }
     }
 }

@@ -1,6 +1,6 @@
 // Stand-in for an IP camera (a device, not rebuilt): a small HTTP server on the address and port
 // given on the command line that answers what the project's code asks of a camera.
-// Usage: CameraStandIn.exe <address> <port> <user> <password> [--no-profile-s]
+// Usage: CameraStandIn.exe <address> <port> <user> <password> [--no-profile-s] [--mdns]
 using System;
 using System.Collections.Generic;
 using System.Net;
@@ -24,12 +24,21 @@ namespace CameraStandIn
         {
             if (args.Length < 4)
             {
-                Console.Error.WriteLine("Usage: CameraStandIn.exe <address> <port> <user> <password> [--no-profile-s]");
+                Console.Error.WriteLine("Usage: CameraStandIn.exe <address> <port> <user> <password> [--no-profile-s] [--mdns]");
                 return 2;
             }
 
             Settings = new CameraSettings(IPAddress.Parse(args[0]), int.Parse(args[1]), args[2], args[3], new HashSet<string>(args, StringComparer.OrdinalIgnoreCase));
             // Each feature of the camera adds its handlers here.
+            Handlers.Add(OnvifSoap.Handle);
+            Handlers.Add(VapixParameters.Handle);
+            Handlers.AddRange(new RequestHandler[] { StreamRtspTunnel.Handle, StreamMjpeg.Handle });
+            StreamRtspTunnel.TrackProviders.Add(StreamMetadataAndRecordings.ProvideTracks);
+            if (Settings.Options.Contains("--mdns"))
+            {
+                MdnsResponder.Start(Settings);
+            }
+
             var listener = new TcpListener(Settings.Address, Settings.Port);
             listener.Start();
             Console.WriteLine("Camera stand-in listening on {0}:{1}", Settings.Address, Settings.Port);

@@ -8,7 +8,7 @@ using Telvonex.MediaStreaming;
 namespace Tests.AcsCore
 {
     /// <summary>
-    /// The README's file-based stream provider and searchers: recordings are numbered files in one
+    /// File-based recording streams for the writers and readers: recordings are numbered files in one
     /// folder (1.acsm + 1.acsi, 1.acsmd, 2.acsm ...). A file holds the times up to its last frame,
     /// so a time between two files finds the later one.
     /// </summary>

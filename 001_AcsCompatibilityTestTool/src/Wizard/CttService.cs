@@ -8,10 +8,9 @@ using AcsCtt.Core.DeviceTester;
 using AcsCtt.Core.Location;
 using AcsCtt.Core.Output;
 using Telvonex.Core.DependencyInjection;
-using Telvonex.Core.Extensions;
 using Telvonex.Core.Logging;
 using Telvonex.Onvif;
-using InvalidAdminCredentialException = AcsCtt.Core.DeviceTester.InvalidAdminCredentialException;
+using InvalidAdminCredentialException = AcsCtt.Core.DeviceTester.InvalidAdminCredentialsException;
 
 namespace AcsCompatibilityTestTool.Wizard
 {

@@ -147,7 +147,7 @@ namespace AcsCompatibilityTestTool.Wizard
                 await this.cttService.StartTestAsync(inputWizardState.DeviceAdress, inputWizardState.TestResultPath, this.cts.Token, inputWizardState.User, inputWizardState.Password);
                 return true;
             }
-            catch (OutputException e)
+            catch (Exception e) when (e is OutputException || e is FilePathException || e is UnauthorizedFilePathException)
             {
                 Log.Info("Test execution failed. {0}", e);
                 WarningText = Properties.Resources.UnauthorizedFilePathExceptionMessage;

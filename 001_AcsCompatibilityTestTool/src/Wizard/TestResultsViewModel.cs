@@ -370,7 +370,7 @@ namespace AcsCompatibilityTestTool.Wizard
 
             ResultOutputPath = wizardState.TestResultPath;
 
-            TestResults = compatibilityReport.TestResults;
+            TestResults = compatibilityReport.TestResults.ToList();
 
             SetSummaryText();
 

@@ -358,6 +358,8 @@ namespace AcsCore.VapixMediaStreaming
                     return MediaUrlParameters.Mpeg4VideoCodec;
                 case VideoEncoding.H264:
                     return MediaUrlParameters.H264VideoCodec;
+                case VideoEncoding.H265:
+                    return MediaUrlParameters.H265VideoCodec;
                 default:
                     // Default is not mappable and throws. Callers must filter it out first, as
                     // AddVideoConfigParameters does.

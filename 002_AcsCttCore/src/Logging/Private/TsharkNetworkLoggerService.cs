@@ -65,7 +65,15 @@ namespace AcsCtt.Core.Logging.Private
             if (tsharkProcess != null && !tsharkProcess.HasExited)
             {
                 Log.Info("Closing process {0}", tsharkProcess.ProcessName);
-                tsharkProcess.Kill();
+                // On Linux, a kill (SIGKILL) would leave tshark's dumpcap capturing; SIGTERM ends both.
+                if (Environment.OSVersion.Platform == PlatformID.Unix)
+                {
+                    Process.Start("kill", tsharkProcess.Id.ToString(CultureInfo.InvariantCulture)).WaitForExit();
+                }
+                else
+                {
+                    tsharkProcess.Kill();
+                }
                 tsharkProcess.WaitForExit();
                 // Gives the capture file a moment to be released before it is packaged.
                 Thread.Sleep(TimeSpan.FromSeconds(1));
@@ -75,8 +83,8 @@ namespace AcsCtt.Core.Logging.Private
         }
 
         /// <summary>
-        /// Looks in Program Files first, then Program Files (x86). Throws FileNotFoundException if
-        /// neither has it.
+        /// Looks in Program Files first, then Program Files (x86), then on PATH (where Linux has
+        /// it). Throws FileNotFoundException if none has it.
         /// </summary>
         private static FileInfo FindTsharkExe()
         {
@@ -89,14 +97,34 @@ namespace AcsCtt.Core.Logging.Private
 
             if (tsharkExe == null)
             {
+                tsharkExe = FindTsharkExeOnPathOrNull();
+            }
+
+            if (tsharkExe == null)
+            {
                 throw new FileNotFoundException("TShark.exe could not be found.");
             }
 
             return tsharkExe;
         }
 
+        private static FileInfo FindTsharkExeOnPathOrNull()
+        {
+            return (Environment.GetEnvironmentVariable("PATH") ?? string.Empty)
+                .Split(Path.PathSeparator)
+                .Where(directory => directory.Length > 0)
+                .Select(directory => new FileInfo(Path.Combine(directory, "tshark")))
+                .FirstOrDefault(file => file.Exists);
+        }
+
         private static FileInfo FindTsharkExeInDirectoryOrNull(string directoryPath)
         {
+            // Mono has no Program Files folders: it gives "" for them.
+            if (!Directory.Exists(directoryPath))
+            {
+                return null;
+            }
+
             DirectoryInfo wireSharkDirectory = FindWiresharkDirectoryOrNull(directoryPath);
 
             if (wireSharkDirectory == null)
@@ -178,6 +206,8 @@ namespace AcsCtt.Core.Logging.Private
                 StartInfo = processStartInfo
             };
 
+            // Lines of an earlier run's listing are dropped, so interfaces are not repeated.
+            tsharkOutputLines.Clear();
             process.OutputDataReceived += HandleTsharkOutputDataReceived;
             process.Start();
             process.BeginOutputReadLine();
@@ -185,9 +215,10 @@ namespace AcsCtt.Core.Logging.Private
             // interface list.
             process.WaitForExit(5000);
 
-            // Lazily evaluated over a shared list filled by the output handler, so later output
-            // lines also show up if the result is enumerated again.
-            return tsharkOutputLines.Select(GetNetworkInterfaceName);
+            // Linux lists the pseudo-interface "any", which captures on all interfaces at once;
+            // naming each one fails on those that are down or are no network interfaces.
+            var networkInterfaceNames = tsharkOutputLines.Select(GetNetworkInterfaceName).ToList();
+            return networkInterfaceNames.Contains("any") ? new List<string> { "any" } : networkInterfaceNames;
         }
 
         private void HandleTsharkOutputDataReceived(object sendingProcess, DataReceivedEventArgs outLine)
@@ -200,10 +231,15 @@ namespace AcsCtt.Core.Logging.Private
 
         /// <summary>
         /// Takes the text inside the last parentheses, e.g. "1. \Device\NPF_{X} (Ethernet)" gives
-        /// "Ethernet". A line without parentheses throws.
+        /// "Ethernet"; a line without them (Linux) gives the name after the number, e.g. "2. any".
         /// </summary>
         private static string GetNetworkInterfaceName(string tsharkOutputLine)
         {
+            if (!tsharkOutputLine.EndsWith(")", StringComparison.Ordinal))
+            {
+                return tsharkOutputLine.Substring(tsharkOutputLine.IndexOf(". ", StringComparison.Ordinal) + 2);
+            }
+
             int startIndex = tsharkOutputLine.LastIndexOf("(", StringComparison.Ordinal) + 1;
             int count = tsharkOutputLine.LastIndexOf(")", StringComparison.Ordinal) - startIndex;
 

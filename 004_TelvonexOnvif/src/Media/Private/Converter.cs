@@ -107,8 +107,8 @@ namespace Telvonex.Onvif.Media.Private
             // throws here.
             return new Media.Mpeg4Options(
                 ToIntRange(source.EncodingIntervalRange),
-                ToIntRange(source.FrameRateRange),
                 ToIntRange(source.GovLengthRange),
+                ToIntRange(source.FrameRateRange),
                 source.Mpeg4ProfilesSupported.Select(ToMpeg4Profile).ToArray(),
                 ToVideoResolutions(source.ResolutionsAvailable));
         }

@@ -28,6 +28,8 @@ namespace AcsCore.VapixMediaStreaming.Private
 
         internal static readonly string H264VideoCodec = "h264";
 
+        internal static readonly string H265VideoCodec = "h265";
+
         internal static readonly string VideoKeyFrameIntervalParameter = "videokeyframeinterval";
 
         // Audio settings

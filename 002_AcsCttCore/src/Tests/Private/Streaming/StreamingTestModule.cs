@@ -10,6 +10,7 @@ using Telvonex.MediaStreaming;
 using Telvonex.Onvif;
 using Server.Common;
 using Server.Streaming.MediaStreamingClient;
+using VideoEncoding = Server.Streaming.MediaStreamingClient.VideoEncoding;
 using VideoProfileException = AcsCtt.Core.Tests.Private.Streaming.MediaProfile.VideoProfileException;
 
 namespace AcsCtt.Core.Tests.Private.Streaming

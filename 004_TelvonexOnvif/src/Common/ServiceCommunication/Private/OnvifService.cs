@@ -200,7 +200,10 @@ namespace Telvonex.Onvif.Common.ServiceCommunication.Private
         {
             var binding = CreateTransportBinding(credentials, securityMode);
             var endpointAddress = GetEndpointAddress(url, referenceParameters);
-            return new ChannelFactory<T>(binding, endpointAddress);
+            var channelFactory = new ChannelFactory<T>(binding, endpointAddress);
+            // Mono's channel leaves the reference parameters out of the message; this adds them.
+            channelFactory.Endpoint.Behaviors.Add(new AddressHeadersBehavior(referenceParameters));
+            return channelFactory;
         }
 
         private static bool ShouldRemoveDeviceFromCache(string subCodeValue, OnvifSecurityMode securityMode)
@@ -229,7 +232,17 @@ namespace Telvonex.Onvif.Common.ServiceCommunication.Private
         {
             // The result is taken before closing, so a failed close is logged and the channel
             // aborted while the result is still returned.
-            var result = function(service);
+            TResult result;
+            try
+            {
+                result = function(service);
+            }
+            catch (WebException e)
+            {
+                // Mono lets an HTTP error reply out as a bare WebException; it is wrapped as WCF
+                // on Windows wraps it, so both take the same path.
+                throw new CommunicationException(e.Message, e);
+            }
 
             var channel = (IClientChannel)service;
             try
@@ -315,6 +328,9 @@ namespace Telvonex.Onvif.Common.ServiceCommunication.Private
             // Stops any interactive credential prompt from blocking a background call.
             channelFactory.Credentials.SupportInteractive = false;
             channelFactory.Credentials.HttpDigest.ClientCredential = credentials;
+            // Mono's HTTP channel ignores the digest credential and takes the login from UserName.
+            channelFactory.Credentials.UserName.UserName = credentials.UserName;
+            channelFactory.Credentials.UserName.Password = credentials.Password;
             channelFactory.Credentials.HttpDigest.AllowedImpersonationLevel = TokenImpersonationLevel.Impersonation;
         }
 
@@ -332,7 +348,9 @@ namespace Telvonex.Onvif.Common.ServiceCommunication.Private
             switch (onvifSecurityMode)
             {
                 case OnvifSecurityMode.HttpDigest:
-                    return CreateDigestBinding(httpTransport, messageEncoding);
+                    // Without a user name the call goes out anonymously; Mono refuses a digest
+                    // binding without one before sending.
+                    return string.IsNullOrEmpty(credentials?.UserName) ? new CustomBinding(messageEncoding, httpTransport) : CreateDigestBinding(httpTransport, messageEncoding);
                 case OnvifSecurityMode.UserNameToken:
                     return CreateUserNameTokenBinding(credentials, messageEncoding, httpTransport);
                 default:

@@ -3,6 +3,7 @@ using System.Threading.Tasks;
 using Telvonex.Onvif;
 using Telvonex.Onvif.Media;
 using Server.Streaming.MediaStreamingClient;
+using VideoEncoding = Server.Streaming.MediaStreamingClient.VideoEncoding;
 
 namespace AcsCtt.Core.Tests.Private.Streaming.MediaProfile
 {

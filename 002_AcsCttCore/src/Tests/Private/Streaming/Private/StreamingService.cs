@@ -78,7 +78,7 @@ namespace AcsCtt.Core.Tests.Private.Streaming.Private
                 mediaProfileInfo.ProfileId,
                 parameters.UserAgentName,
                 filterThreadOutput,
-                transportOverHttp: !parameters.RestrictiveMode,
+                useCarelessMode: !parameters.RestrictiveMode,
                 ct: ct);
 
             return filterThread;

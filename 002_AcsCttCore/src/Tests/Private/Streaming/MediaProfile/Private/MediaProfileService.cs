@@ -10,6 +10,7 @@ using Telvonex.Onvif.Media;
 using CA.Core.Text;
 using Server.Common;
 using Server.Streaming.MediaStreamingClient;
+using VideoEncoding = Server.Streaming.MediaStreamingClient.VideoEncoding;
 using Log = Telvonex.Core.Logging.Log;
 
 namespace AcsCtt.Core.Tests.Private.Streaming.MediaProfile.Private

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Telvonex.Onvif;
 using Server.Streaming.MediaStreamingClient;
+using IntRange = Telvonex.Onvif.Media.IntRange;
 
 namespace AcsCtt.Core.Tests.Private.Streaming.MediaProfile.Private
 {

@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using Telvonex.Core;
 using Telvonex.Core.Contracts;
 using Telvonex.Core.Logging;
-using Telvonex.Core.Time;
 using Telvonex.MediaStreaming;
 using Telvonex.MediaStreaming.RtspClient;
 using Telvonex.MediaStreaming.RtspClient.HttpConnection;

@@ -51,12 +51,12 @@ namespace AcsCtt.Core.Tests.Private.Streaming.Private.FilterChain.Filters
         {
             // Creates a short-lived COM instance only to query capability, and releases it at
             // once.
-            var fileWriter =
-                (AXISFILEWRITERLib.TelvonexFileWriter)
-                Activator.CreateInstance(
-                    Marshal.GetTypeFromCLSID(new Guid("FFBCF410-CF16-4391-AB6C-B5613061EDA8")));
+            var fileWriter = new AXISFILEWRITERLib.TelvonexFileWriter();
             bool isInstalled = fileWriter.CheckRecordingCapability();
-            Marshal.FinalReleaseComObject(fileWriter);
+            if (Marshal.IsComObject(fileWriter))
+            {
+                Marshal.FinalReleaseComObject(fileWriter);
+            }
             return isInstalled;
         }
 
@@ -72,10 +72,7 @@ namespace AcsCtt.Core.Tests.Private.Streaming.Private.FilterChain.Filters
             // State is set before the COM object is created; if creation or the capability check
             // throws, the writer stays Started.
             state = State.Started;
-            telvonexFileWriter =
-                (AXISFILEWRITERLib.TelvonexFileWriter)
-                Activator.CreateInstance(
-                    Marshal.GetTypeFromCLSID(new Guid("FFBCF410-CF16-4391-AB6C-B5613061EDA8")));
+            telvonexFileWriter = new AXISFILEWRITERLib.TelvonexFileWriter();
 
             bool supported = telvonexFileWriter.CheckRecordingCapability();
             if (supported == false)
@@ -122,7 +119,11 @@ namespace AcsCtt.Core.Tests.Private.Streaming.Private.FilterChain.Filters
                 log.Warn("Error when finalizing file. {0}", e);
             }
 
-            Marshal.FinalReleaseComObject(telvonexFileWriter);
+            // Only the Windows library's writer is a COM object to release.
+            if (Marshal.IsComObject(telvonexFileWriter))
+            {
+                Marshal.FinalReleaseComObject(telvonexFileWriter);
+            }
         }
 
         public void Write(MediaFrame mediaFrame)

@@ -103,7 +103,7 @@ namespace AcsCtt.Core.Tests.Private.Streaming.Private.FilterChain.Filters
                     throw new MediaException("Video encoding is unknown.");
 
                 case Telvonex.MediaStreaming.VideoEncoding.Jpeg:
-                    return VideoEncoding.Jpeg;
+                    return VideoEncoding.Mjpeg;
 
                 case Telvonex.MediaStreaming.VideoEncoding.Mpeg4:
                     return VideoEncoding.Mpeg4;
