@@ -182,7 +182,7 @@ namespace Tests.App
         /// </summary>
         public sealed class AppRun : IDisposable
         {
-            private readonly StandIn standIn = new StandIn("127.0.0.1", 80, "admin", Password);
+            private readonly StandIn standIn;
 
             public AppRun()
             {
@@ -196,6 +196,7 @@ namespace Tests.App
                 builder.RegisterAllTypesInAssemblies("Telvonex.Net", "Telvonex.UI", "Telvonex.Themes", "AcsCompatibilityTestTool", "Telvonex.Onvif", "Server", "AcsCtt.Core");
                 builder.RegisterAsSingleInstance<ViewService>();
                 Resolver = builder.Build();
+                standIn = new StandIn("127.0.0.1", 80, "admin", Password);
                 Completed = new Lazy<Wizard>(() =>
                 {
                     var wizard = new Wizard(Resolver, Password, ResultPath);
