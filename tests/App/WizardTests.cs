@@ -13,9 +13,7 @@ using AcsCompatibilityTestTool.Wizard;
 using Telvonex.Core.Logging;
 using Telvonex.DependencyInjection;
 using Telvonex.Log4NetLogger;
-using Telvonex.UI.Mvvm;
-using Telvonex.UI.Mvvm.ConcurrentObservableCollection;
-using Tests.Net;
+using Tests.Engine;
 using Xunit;
 
 namespace Tests.App
@@ -182,7 +180,7 @@ namespace Tests.App
         /// </summary>
         public sealed class AppRun : IDisposable
         {
-            private readonly StandIn standIn;
+            private readonly Engine.CameraStandIn standIn;
 
             public AppRun()
             {
@@ -191,12 +189,8 @@ namespace Tests.App
                 ResultPath = Path.Combine(Directory, "Result.zip");
                 var outputPath = Path.Combine(Path.GetTempPath(), "AcsCttOutput");
                 Log4NetConfigurationTemplate.GetConfigurationTemplate("log4net.config", AppDomain.CurrentDomain.BaseDirectory).Resolve("Test", outputPath).Activate();
-                var builder = new ContainerBuilder();
-                builder.ExcludedTypes(typeof(IConcurrentObservableCollection<>), typeof(ConcurrentObservableCollection<>));
-                builder.RegisterAllTypesInAssemblies("Telvonex.Net", "Telvonex.UI", "Telvonex.Themes", "AcsCompatibilityTestTool", "Telvonex.Onvif", "Server", "AcsCtt.Core");
-                builder.RegisterAsSingleInstance<ViewService>();
-                Resolver = builder.Build();
-                standIn = new StandIn("127.0.0.1", 80, "admin", Password);
+                Resolver = EngineContainer.Build();
+                standIn = new Engine.CameraStandIn("127.0.0.1", "admin", Password);
                 Completed = new Lazy<Wizard>(() =>
                 {
                     var wizard = new Wizard(Resolver, Password, ResultPath);

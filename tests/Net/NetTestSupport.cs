@@ -19,9 +19,6 @@ namespace Tests.Net
         {
             SettingsService.Register<IServerAdminSettings>(new AdminSettings());
             var builder = new ContainerBuilder();
-            // A Debug build holds the state machines of async lambdas as classes without the
-            // compiler's mark (one generic, in HttpThrottler), which the container cannot register.
-            builder.ExcludedTypes(typeof(Telvonex.Net.IPRange).Assembly.GetTypes().Where(t => t.Name.StartsWith("<", StringComparison.Ordinal)).ToArray());
             builder.RegisterAllTypesInAssemblies("Telvonex.Net", "CA.Core", "Telvonex.Onvif");
             if (defaults != null)
             {
