@@ -83,6 +83,7 @@ namespace Telvonex.Core.Logging
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void Fatal(string format, params object[] args) => Caller().Fatal(format, args);
 
+        [MethodImpl(MethodImplOptions.NoInlining)]
         private static ILog Caller()
         {
             var type = new StackFrame(2, false).GetMethod()?.DeclaringType;
