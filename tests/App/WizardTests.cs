@@ -180,7 +180,7 @@ namespace Tests.App
         /// </summary>
         public sealed class AppRun : IDisposable
         {
-            private readonly Engine.CameraStandIn standIn;
+            private readonly Net.StandIn standIn;
 
             public AppRun()
             {
@@ -190,7 +190,7 @@ namespace Tests.App
                 var outputPath = Path.Combine(Path.GetTempPath(), "AcsCttOutput");
                 Log4NetConfigurationTemplate.GetConfigurationTemplate("log4net.config", AppDomain.CurrentDomain.BaseDirectory).Resolve("Test", outputPath).Activate();
                 Resolver = EngineContainer.Build();
-                standIn = new Engine.CameraStandIn("127.0.0.1", "admin", Password);
+                standIn = new Net.StandIn("127.0.0.1", 80, "admin", Password);
                 Completed = new Lazy<Wizard>(() =>
                 {
                     var wizard = new Wizard(Resolver, Password, ResultPath);

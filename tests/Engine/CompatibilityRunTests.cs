@@ -25,7 +25,7 @@ namespace Tests.Engine
         [Fact]
         public async Task RunLeavesZipWithReportDeviceReportCaptureAndOneRecordingPerStreamTest()
         {
-            using (new CameraStandIn("127.0.0.1", "admin", "secret"))
+            using (new Net.StandIn("127.0.0.1", 80, "admin", "secret"))
             {
                 var resolver = EngineContainer.Build();
                 var device = new OnvifDevice("127.0.0.1", 80, new NetworkCredential("admin", "secret"));
@@ -51,7 +51,7 @@ namespace Tests.Engine
         [Fact]
         public async Task WrongPasswordEndsInInvalidAdminCredentials()
         {
-            using (new CameraStandIn("127.0.0.2", "admin", "secret"))
+            using (new Net.StandIn("127.0.0.2", 80, "admin", "secret"))
             {
                 await AssertInitializeFailsAndCleansUpAsync<InvalidAdminCredentialsException>("127.0.0.2", "wrong", "result.zip");
             }
@@ -60,7 +60,7 @@ namespace Tests.Engine
         [Fact]
         public async Task DeviceWithoutProfileSScopeEndsInNotProfileSCompliant()
         {
-            using (new CameraStandIn("127.0.0.3", "admin", "secret", "--no-profile-s"))
+            using (new Net.StandIn("127.0.0.3", 80, "admin", "secret", "--no-profile-s"))
             {
                 await AssertInitializeFailsAndCleansUpAsync<NotProfileSCompliantException>("127.0.0.3", "secret", "result.zip");
             }

@@ -1,13 +1,10 @@
 using System;
-using System.Diagnostics;
 using System.IO;
-using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using Telvonex.DependencyInjection;
 using Telvonex.UI.Mvvm.ConcurrentObservableCollection;
-using Xunit;
 
 namespace Tests.Engine
 {
@@ -37,34 +34,6 @@ namespace Tests.Engine
                 "Server",
                 "AcsCtt.Core");
             return builder.Build();
-        }
-    }
-
-    /// <summary>
-    /// The camera stand-in on a loopback address, killed on dispose.
-    /// </summary>
-    internal sealed class CameraStandIn : IDisposable
-    {
-        private readonly Process process;
-
-        public CameraStandIn(string address, string user, string password, params string[] options)
-        {
-            var exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "CameraStandIn.exe");
-            var arguments = string.Join(" ", new[] { "\"" + exe + "\"", address, "80", user, password }.Concat(options));
-            process = Process.Start(new ProcessStartInfo("mono", arguments) { UseShellExecute = false, RedirectStandardOutput = true });
-            string line;
-            while ((line = process.StandardOutput.ReadLine()) != null && !line.Contains("listening"))
-            {
-            }
-
-            Assert.True(line != null, "The camera stand-in did not start.");
-        }
-
-        public void Dispose()
-        {
-            process.Kill();
-            process.WaitForExit();
-            process.Dispose();
         }
     }
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -9,7 +8,6 @@ using System.Text;
 using System.Threading;
 using Telvonex.DependencyInjection;
 using Telvonex.Onvif;
-using Xunit;
 
 namespace Tests.Onvif
 {
@@ -32,20 +30,12 @@ namespace Tests.Onvif
     /// </summary>
     public abstract class OnvifStandIn : IDisposable
     {
-        private readonly Process process;
+        private readonly Net.StandIn standIn;
 
         protected OnvifStandIn(int port, params string[] options)
         {
             Port = port;
-            var exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "CameraStandIn.exe");
-            var arguments = string.Join(" ", new[] { "\"" + exe + "\"", "127.0.0.1", port.ToString(), "admin", "secret" }.Concat(options));
-            process = Process.Start(new ProcessStartInfo("mono", arguments) { UseShellExecute = false, RedirectStandardOutput = true });
-            string line;
-            while ((line = process.StandardOutput.ReadLine()) != null && !line.Contains("listening"))
-            {
-            }
-
-            Assert.True(line != null, "The camera stand-in did not start.");
+            standIn = new Net.StandIn("127.0.0.1", port, "admin", "secret", options);
         }
 
         public int Port { get; }
@@ -57,9 +47,7 @@ namespace Tests.Onvif
 
         public void Dispose()
         {
-            process.Kill();
-            process.WaitForExit();
-            process.Dispose();
+            standIn.Dispose();
         }
     }
 
