@@ -19,7 +19,7 @@ namespace Tests.Engine
     /// engine resolved from the container. The tests bind port 80 and capture on lo, so they run
     /// as root, one at a time.
     /// </summary>
-    [Collection("Engine on port 80")]
+    [Collection("Port80")]
     public class CompatibilityRunTests
     {
         [Fact]
