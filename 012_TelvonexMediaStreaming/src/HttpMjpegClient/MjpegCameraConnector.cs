@@ -1,6 +1,4 @@
 using System;
-using System.Globalization;
-using System.IO;
 using System.Net;
 using Telvonex.MediaStreaming.RtspClient.HttpConnection;
 
@@ -78,27 +76,7 @@ namespace Telvonex.MediaStreaming.HttpMjpegClient
 
         public int Read(byte[] buffer, int offset, int count)
         {
-            int read;
-            try
-            {
-                read = connection.Read(buffer, offset, count);
-            }
-            catch (Exception e) when (e is IOException || e is ObjectDisposedException)
-            {
-                if (ended)
-                {
-                    return 0;
-                }
-
-                throw new MediaException(string.Format(CultureInfo.InvariantCulture, "Streaming from {0} failed.", parameters.Uri), e);
-            }
-
-            if (read == 0 && !ended)
-            {
-                throw new MediaException("The device {0} closed the stream.", parameters.Uri);
-            }
-
-            return read;
+            return connection.ReadStream(buffer, offset, count, () => ended, parameters.Uri);
         }
 
         public void EndStreaming()

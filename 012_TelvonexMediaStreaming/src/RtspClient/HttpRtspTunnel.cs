@@ -109,27 +109,7 @@ namespace Telvonex.MediaStreaming.RtspClient
 
         public int Read(byte[] buffer, int offset, int count)
         {
-            int read;
-            try
-            {
-                read = get.Read(buffer, offset, count);
-            }
-            catch (Exception e) when (e is IOException || e is ObjectDisposedException)
-            {
-                if (ended)
-                {
-                    return 0;
-                }
-
-                throw new MediaException(string.Format(CultureInfo.InvariantCulture, "Streaming from {0} failed.", http.Destination), e);
-            }
-
-            if (read == 0 && !ended)
-            {
-                throw new MediaException("The device {0} closed the stream.", http.Destination);
-            }
-
-            return read;
+            return get.ReadStream(buffer, offset, count, () => ended, http.Destination);
         }
 
         public void EndStreaming()

@@ -235,6 +235,35 @@ namespace Telvonex.MediaStreaming.RtspClient.HttpConnection
             return read;
         }
 
+        /// <summary>
+        /// Reads the media of a stream that its source may end from another thread: once ended, a
+        /// failed or empty read gives 0; before that, either is a MediaException naming the source.
+        /// </summary>
+        public int ReadStream(byte[] target, int offset, int count, Func<bool> isEnded, Uri source)
+        {
+            int read;
+            try
+            {
+                read = Read(target, offset, count);
+            }
+            catch (Exception e) when (e is IOException || e is ObjectDisposedException)
+            {
+                if (isEnded())
+                {
+                    return 0;
+                }
+
+                throw new MediaException(string.Format(CultureInfo.InvariantCulture, "Streaming from {0} failed.", source), e);
+            }
+
+            if (read == 0 && !isEnded())
+            {
+                throw new MediaException("The device {0} closed the stream.", source);
+            }
+
+            return read;
+        }
+
         public void SetReadTimeout(TimeSpan timeout)
         {
             client.ReceiveTimeout = Milliseconds(timeout);
