@@ -1,6 +1,7 @@
 using System;
 using System.Threading;
 using System.Threading.Tasks;
+using Telvonex.Onvif.Common.ServiceCommunication.Public;
 
 namespace Telvonex.Net
 {
@@ -9,18 +10,9 @@ namespace Telvonex.Net
         /// <summary>
         /// Ends the wait when the token is cancelled, leaving the task itself to run to its end.
         /// </summary>
-        public static async Task<T> WithCancellation<T>(this Task<T> task, CancellationToken ct)
+        public static Task<T> WithCancellation<T>(this Task<T> task, CancellationToken ct)
         {
-            var cancelled = new TaskCompletionSource<bool>();
-            using (ct.Register(() => cancelled.TrySetResult(true)))
-            {
-                if (task != await Task.WhenAny(task, cancelled.Task).ConfigureAwait(false))
-                {
-                    throw new OperationCanceledException(ct);
-                }
-            }
-
-            return await task.ConfigureAwait(false);
+            return TaskEx2.WithCancellation(task, ct);
         }
 
         /// <summary>
