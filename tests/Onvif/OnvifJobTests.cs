@@ -122,7 +122,7 @@ namespace Tests.Onvif
             var ct = CancellationToken.None;
             var filter = new EventSubscriptionFilter(
                 new[] { "tns1:VideoSource//." },
-                new Dictionary<string, string> { { "wsnt", "http://docs.oasis-open.org/wsn/b-2" }, { "tns1", "http://www.onvif.org/ver10/topics" } });
+                new Dictionary<string, string> { { "tns1", "http://www.onvif.org/ver10/topics" } });
 
             var subscription = await service.CreateEventSubscriptionAsync(standIn.Device(), filter, ct);
             Assert.Equal("http://127.0.0.1:18311/onvif/event_service", subscription.EndpointReference.EndpointAddress.ToString());

@@ -26,7 +26,7 @@ namespace Telvonex.Onvif.Events.Private
         /// The first placeholder takes the namespace declarations, the second the topic filters
         /// joined by "|".
         /// </summary>
-        private const string TopicXml = @"<wsnt:TopicExpression {0} Dialect=""http://www.onvif.org/ver10/tev/topicExpression/ConcreteSet"">{1}</wsnt:TopicExpression>";
+        private const string TopicXml = @"<wsnt:TopicExpression xmlns:wsnt=""http://docs.oasis-open.org/wsn/b-2"" {0} Dialect=""http://www.onvif.org/ver10/tev/topicExpression/ConcreteSet"">{1}</wsnt:TopicExpression>";
 
         private readonly IOnvifService<EventPortType> onvifEventService;
         private readonly IOnvifService<PullPointSubscription> onvifEventSubscriptionService;
