@@ -34,7 +34,7 @@ namespace AcsCompatibilityTestTool
 
         private const string CompanyName = "Northwind Imaging Ltd";
 
-        private const string UpdatingPath = "http://ftp.northwind.example/pub_soft/cam_srv/acs_tool/AcsDeviceCompatibilityTool/Latest/All_files";
+        private const string UpdatingPath = "https://ftp.northwind.example/pub_soft/cam_srv/acs_tool/AcsDeviceCompatibilityTool/Latest/All_files";
 
         public new static App Current
         {

@@ -1,4 +1,9 @@
+using System;
+using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.Serialization;
+using AcsCompatibilityTestTool.Wizard;
 using Telvonex.UI.Mvvm;
 using Telvonex.UI.Mvvm.Validation;
 using Xunit;
@@ -27,6 +32,18 @@ namespace Tests.App
             Assert.True(viewModel.HasErrors);
             Assert.Equal(new[] { "Enter a path" }, viewModel.GetErrors("OutputPath").Cast<string>());
             Assert.Empty(viewModel.GetErrors("Address").Cast<string>());
+        }
+
+        [Fact]
+        public void SetupPageGivenNoResultPathOffersTheDefaultFileInTheSharedDocuments()
+        {
+            // The page's constructor builds its WPF rule, so the page is made without it.
+            var page = (TestSetupViewModel)FormatterServices.GetUninitializedObject(typeof(TestSetupViewModel));
+            typeof(ViewModelBase).GetConstructor(BindingFlags.NonPublic | BindingFlags.Instance, null, Type.EmptyTypes, null).Invoke(page, null);
+
+            page.ApplyWizardDataToPageAsync(new CttWizardState("127.0.0.1", "admin", "secret", string.Empty)).Wait();
+
+            Assert.Equal(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments), "CompatibilityResult.zip"), page.OutputPath);
         }
 
         private sealed class SetupViewModel : ViewModelBase

@@ -79,6 +79,10 @@ namespace AcsCompatibilityTestTool.Wizard
             {
                 Log.Warn("Old result file could not be deleted. {0}", ex);
             }
+            catch (UnauthorizedAccessException ex)
+            {
+                Log.Warn("Old result file could not be deleted. {0}", ex);
+            }
         }
     }
 }

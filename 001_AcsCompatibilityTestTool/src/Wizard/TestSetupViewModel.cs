@@ -37,11 +37,12 @@ using Telvonex.UI.Mvvm.Validation;
         {
             // A folder dialog is used, so the file name is always reset to the default and any
             // custom name the user typed is lost.
-            System.Windows.Forms.FolderBrowserDialog dialog = new System.Windows.Forms.FolderBrowserDialog { SelectedPath = OutputPath };
-            
-            if(dialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+            using (System.Windows.Forms.FolderBrowserDialog dialog = new System.Windows.Forms.FolderBrowserDialog { SelectedPath = OutputPath })
             {
-                OutputPath = Path.Combine(dialog.SelectedPath, DefaultOutputFileName);
+                if(dialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+                {
+                    OutputPath = Path.Combine(dialog.SelectedPath, DefaultOutputFileName);
+                }
             }
         }
 
@@ -104,11 +105,10 @@ using Telvonex.UI.Mvvm.Validation;
             Password = inputWizardState.Password;
             OutputPath = inputWizardState.TestResultPath;
 
-            // An empty path falls back to the shared documents folder, without a file name; ".zip"
-            // is then appended on the way out.
+            // An empty path falls back to the default file name in the shared documents folder.
             if (string.IsNullOrEmpty(OutputPath))
             {
-                OutputPath = Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments);
+                OutputPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments), DefaultOutputFileName);
             }
 
             return Task.FromResult(true);
@@ -162,6 +162,10 @@ using Telvonex.UI.Mvvm.Validation;
                 }
             }
             catch (IOException e)
+            {
+                Log.Warn("Old result file could not be deleted. {0}", e);
+            }
+            catch (UnauthorizedAccessException e)
             {
                 Log.Warn("Old result file could not be deleted. {0}", e);
             }
