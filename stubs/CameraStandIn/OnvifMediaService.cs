@@ -221,6 +221,11 @@ namespace CameraStandIn
 
             var resolutions = string.Concat(Resolutions.Select(r => Element("tt:ResolutionsAvailable", Text("tt:Width", r[0]) + Text("tt:Height", r[1]))));
             var frameRate = Range("tt:FrameRateRange", 1, 30) + Range("tt:EncodingIntervalRange", 1, 1);
+            if (Program.Settings.Options.Contains("--mpeg4-only"))
+            {
+                return Element("trt:Options", Range("tt:QualityRange", 0, 10) + Element("tt:MPEG4", resolutions + Range("tt:GovLengthRange", 1, 255) + frameRate + Text("tt:Mpeg4ProfilesSupported", "SP")));
+            }
+
             return Element(
                 "trt:Options",
                 Range("tt:QualityRange", 0, 10) + Element("tt:JPEG", resolutions + frameRate)

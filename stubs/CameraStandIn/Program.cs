@@ -1,6 +1,6 @@
 // Stand-in for an IP camera (a device, not rebuilt): a small HTTP server on the address and port
 // given on the command line that answers what the project's code asks of a camera.
-// Usage: CameraStandIn.exe <address> <port> <user> <password> [--no-profile-s] [--mdns]
+// Usage: CameraStandIn.exe <address> <port> <user> <password> [--no-profile-s] [--mpeg4-only] [--mdns]
 using System;
 using System.Collections.Generic;
 using System.Net;
@@ -24,7 +24,7 @@ namespace CameraStandIn
         {
             if (args.Length < 4)
             {
-                Console.Error.WriteLine("Usage: CameraStandIn.exe <address> <port> <user> <password> [--no-profile-s] [--mdns]");
+                Console.Error.WriteLine("Usage: CameraStandIn.exe <address> <port> <user> <password> [--no-profile-s] [--mpeg4-only] [--mdns]");
                 return 2;
             }
 

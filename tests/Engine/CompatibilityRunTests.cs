@@ -76,6 +76,63 @@ namespace Tests.Engine
         }
 
         [Fact]
+        public async Task DeviceWithMicrophoneButNoTestedEncodingLeavesTheStreamingTestsNotApplicable()
+        {
+            using (new Net.StandIn("127.0.0.6", 80, "admin", "secret", "--mpeg4-only"))
+            {
+                var tester = EngineContainer.Build().Resolve<ICompatibilityTesterService>();
+                var device = new OnvifDevice("127.0.0.6", 80, new NetworkCredential("admin", "secret"));
+                var outputDirectory = NewDirectory();
+                try
+                {
+                    var zipPath = Path.Combine(outputDirectory, "result.zip");
+                    await tester.RunTestsAsync(await tester.InitializeAsync(Parameters(device, zipPath), CancellationToken.None), CancellationToken.None);
+
+                    using (var zip = ZipFile.OpenRead(zipPath))
+                    using (var stream = zip.GetEntry("CompatibilityReport.xml").Open())
+                    {
+                        var streaming = XDocument.Load(stream).Root.Element("TestResults").Element("Streaming");
+                        Assert.All(new[] { "H264", "Mjpeg", "Audio" }, test => Assert.Equal("NotApplicable", (string)streaming.Element(test)));
+                    }
+                }
+                finally
+                {
+                    Directory.Delete(outputDirectory, true);
+                }
+            }
+        }
+
+        [Fact]
+        public async Task CaptureCancelledWhileItStartsLeavesNoTsharkRunning()
+        {
+            var loggerType = typeof(ICompatibilityTesterService).Assembly.GetType("AcsCtt.Core.Logging.Private.TsharkNetworkLoggerService");
+            var outputDirectory = NewDirectory();
+            var capturePath = Path.Combine(outputDirectory, "capture.pcap");
+            var locations = new Locations(null, null, null, outputDirectory, capturePath, null, null);
+            try
+            {
+                using (var cts = new CancellationTokenSource())
+                {
+                    var capture = (Task)loggerType.GetMethod("LogNetworkPacketsAsync").Invoke(
+                        Activator.CreateInstance(loggerType), new object[] { new OnvifDevice("127.0.0.7", 80, new NetworkCredential("admin", "secret")), locations, cts.Token });
+                    // Cancelled while the logger is still finding tshark and listing its interfaces.
+                    Thread.Sleep(50);
+                    cts.Cancel();
+                    await Assert.ThrowsAnyAsync<OperationCanceledException>(() => capture);
+                }
+
+                Thread.Sleep(3000);
+                var running = System.Diagnostics.Process.GetProcesses().Where(process => ReadOrEmpty("/proc/" + process.Id + "/cmdline").Contains(capturePath)).ToList();
+                running.ForEach(process => process.Kill());
+                Assert.Empty(running);
+            }
+            finally
+            {
+                Directory.Delete(outputDirectory, true);
+            }
+        }
+
+        [Fact]
         public async Task OutputPathWithOtherExtensionThanZipEndsInFilePathException()
         {
             await AssertInitializeFailsAndCleansUpAsync<FilePathException>("127.0.0.5", "secret", "result.txt");
@@ -144,6 +201,18 @@ namespace Tests.Engine
             var logDirectory = Path.GetDirectoryName(outputPath);
             var pathParameters = new PathParameters(outputPath, Path.Combine(logDirectory, "Application.log"), Path.Combine(logDirectory, "Test.log"));
             return new CompatibilityTesterParameters(device, pathParameters, TimeSpan.FromSeconds(20), false);
+        }
+
+        private static string ReadOrEmpty(string path)
+        {
+            try
+            {
+                return File.ReadAllText(path);
+            }
+            catch (IOException)
+            {
+                return string.Empty;
+            }
         }
 
         private static string NewDirectory()

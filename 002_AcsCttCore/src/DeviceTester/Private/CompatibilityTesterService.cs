@@ -91,16 +91,17 @@ namespace AcsCtt.Core.DeviceTester.Private
             {
                 try
                 {
-                    initializedReportInformation = reportInformationService.GetReportInformation();
+                    var reportInformation = reportInformationService.GetReportInformation();
                     // Checked before any directory is created, so a bad output path leaves nothing
                     // to clean up.
                     ThrowIfUserSpecifiedPathIsInvalid(parameters.PathParameters);
-                    locations = GetLocations(parameters, initializedReportInformation);
+                    locations = GetLocations(parameters, reportInformation);
                     CreateDirectoryIfNotExisting(locations.TestInstanceDirectory);
                     testParameters = new TestParameters(parameters.Device, locations, parameters.MaxTimeToStream, parameters.RestrictiveMode);
                     // Verification runs last because the cleanup in the catch blocks needs
                     // locations to have been set.
                     await VerifyDeviceAsync(testParameters, ct);
+                    initializedReportInformation = reportInformation;
                 }
                 catch (NotProfileSCompliantException notProfileSCompliantException)
                 {
@@ -189,6 +190,10 @@ namespace AcsCtt.Core.DeviceTester.Private
                 Directory.Delete(locations.TestInstanceDirectory, recursive: true);
             }
             catch (IOException e)
+            {
+                Log.Info("Could not remove directory {0}, e {1}", locations.TestInstanceDirectory, e);
+            }
+            catch (UnauthorizedAccessException e)
             {
                 Log.Info("Could not remove directory {0}, e {1}", locations.TestInstanceDirectory, e);
             }

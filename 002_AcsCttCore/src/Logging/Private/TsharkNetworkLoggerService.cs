@@ -16,6 +16,7 @@ namespace AcsCtt.Core.Logging.Private
 {
     internal class TsharkNetworkLoggerService : INetworkLoggerService
     {
+        private readonly object processLock = new object();
         private Process tsharkProcess;
         private readonly List<string> tsharkOutputLines = new List<string>();
 
@@ -30,14 +31,14 @@ namespace AcsCtt.Core.Logging.Private
             // The returned task never completes successfully. It ends as cancelled once capture
             // stops.
             ct.Register(() => Stop(tcs));
-            // Start runs in the background, so if the token is cancelled before tsharkProcess is
-            // set, Stop finds null and the capture process may outlive the task.
-            LongRunningTask.Run(() => Start(device, locations), ct);
+            // Start runs in the background; if the token is cancelled before tsharkProcess is set,
+            // Start stops the process it has just launched.
+            LongRunningTask.Run(() => Start(device, locations, tcs, ct), ct);
 
             return tcs.Task;
         }
 
-        private void Start(OnvifDevice device, Locations locations)
+        private void Start(OnvifDevice device, Locations locations, TaskCompletionSource<object> tcs, CancellationToken ct)
         {
             try
             {
@@ -52,7 +53,15 @@ namespace AcsCtt.Core.Logging.Private
                     UseShellExecute = false
                 };
 
-                tsharkProcess = Process.Start(processStartInfo);
+                lock (processLock)
+                {
+                    tsharkProcess = Process.Start(processStartInfo);
+                }
+
+                if (ct.IsCancellationRequested)
+                {
+                    Stop(tcs);
+                }
             }
             catch (FileNotFoundException)
             {
@@ -62,21 +71,27 @@ namespace AcsCtt.Core.Logging.Private
 
         private void Stop(TaskCompletionSource<object> tcs)
         {
-            if (tsharkProcess != null && !tsharkProcess.HasExited)
+            lock (processLock)
             {
-                Log.Info("Closing process {0}", tsharkProcess.ProcessName);
-                // On Linux, a kill (SIGKILL) would leave tshark's dumpcap capturing; SIGTERM ends both.
-                if (Environment.OSVersion.Platform == PlatformID.Unix)
+                if (tsharkProcess != null && !tsharkProcess.HasExited)
                 {
-                    Process.Start("kill", tsharkProcess.Id.ToString(CultureInfo.InvariantCulture)).WaitForExit();
+                    Log.Info("Closing process {0}", tsharkProcess.ProcessName);
+                    // On Linux, a kill (SIGKILL) would leave tshark's dumpcap capturing; SIGTERM ends both.
+                    if (Environment.OSVersion.Platform == PlatformID.Unix)
+                    {
+                        Process.Start("kill", tsharkProcess.Id.ToString(CultureInfo.InvariantCulture)).WaitForExit();
+                    }
+                    else
+                    {
+                        tsharkProcess.Kill();
+                    }
+                    tsharkProcess.WaitForExit();
+                    // Gives the capture file a moment to be released before it is packaged.
+                    Thread.Sleep(TimeSpan.FromSeconds(1));
                 }
-                else
-                {
-                    tsharkProcess.Kill();
-                }
-                tsharkProcess.WaitForExit();
-                // Gives the capture file a moment to be released before it is packaged.
-                Thread.Sleep(TimeSpan.FromSeconds(1));
+
+                tsharkProcess?.Dispose();
+                tsharkProcess = null;
             }
 
             tcs.TrySetCanceled();
@@ -201,19 +216,26 @@ namespace AcsCtt.Core.Logging.Private
                 RedirectStandardOutput = true
             };
 
-            Process process = new Process
+            using (Process process = new Process
             {
                 StartInfo = processStartInfo
-            };
+            })
+            {
+                // Lines of an earlier run's listing are dropped, so interfaces are not repeated.
+                tsharkOutputLines.Clear();
+                process.OutputDataReceived += HandleTsharkOutputDataReceived;
+                process.Start();
+                process.BeginOutputReadLine();
+                // Waits at most 5 seconds, then ends a listing that hangs; the wait without a
+                // timeout returns once every line of the output has been received.
+                if (!process.WaitForExit(5000))
+                {
+                    process.Kill();
+                }
 
-            // Lines of an earlier run's listing are dropped, so interfaces are not repeated.
-            tsharkOutputLines.Clear();
-            process.OutputDataReceived += HandleTsharkOutputDataReceived;
-            process.Start();
-            process.BeginOutputReadLine();
-            // Waits at most 5 seconds; lines not yet received by then are missing from the
-            // interface list.
-            process.WaitForExit(5000);
+                process.WaitForExit();
+                process.OutputDataReceived -= HandleTsharkOutputDataReceived;
+            }
 
             // Linux lists the pseudo-interface "any", which captures on all interfaces at once;
             // naming each one fails on those that are down or are no network interfaces.

@@ -103,9 +103,9 @@ namespace AcsCtt.Core.Tests.Private.Streaming
             CancellationToken ct)
         {
             var testConfiguration = encodingsToTest.Select(videoEncoding => new TestConfiguration(videoEncoding.ToString(), videoEncoding, includeAudio: false)).ToList();
-            // The audio test reuses the first supported encoding; if no encoding is supported,
-            // First throws.
-            if (capabilities.Audio.HasMicrophone)
+            // The audio test reuses the first supported encoding; without one it keeps
+            // NotApplicable.
+            if (capabilities.Audio.HasMicrophone && encodingsToTest.Any())
             {
                 testConfiguration.Add(new TestConfiguration(AudioTest, encodingsToTest.First(), includeAudio: true));
             }

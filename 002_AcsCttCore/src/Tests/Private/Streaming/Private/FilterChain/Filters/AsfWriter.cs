@@ -69,9 +69,6 @@ namespace AcsCtt.Core.Tests.Private.Streaming.Private.FilterChain.Filters
                 throw new InvalidOperationException("Cannot start when state is " + state);
             }
 
-            // State is set before the COM object is created; if creation or the capability check
-            // throws, the writer stays Started.
-            state = State.Started;
             telvonexFileWriter = new AXISFILEWRITERLib.TelvonexFileWriter();
 
             bool supported = telvonexFileWriter.CheckRecordingCapability();
@@ -79,6 +76,10 @@ namespace AcsCtt.Core.Tests.Private.Streaming.Private.FilterChain.Filters
             {
                 throw new InvalidOperationException("Windows Media Format Runtime is not available.");
             }
+
+            // State is set once the writer is created and capable, so a failed Start leaves it
+            // Stopped.
+            state = State.Started;
 
             if (addSignature)
             {
