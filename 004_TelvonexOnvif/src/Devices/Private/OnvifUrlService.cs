@@ -67,8 +67,9 @@ namespace Telvonex.Onvif.Devices.Private
                 if (!serviceUrls.TryAdd(device, serviceInformation))
                 {
                     // Another caller stored the entry while this one was awaiting, so the stored
-                    // value is taken and this one's result is discarded.
-                    serviceInformation = serviceUrls[device];
+                    // value is taken and this one's result is discarded (or stored, if the cache
+                    // was cleared meanwhile).
+                    serviceInformation = serviceUrls.GetOrAdd(device, serviceInformation);
                 }
             }
             return serviceInformation;

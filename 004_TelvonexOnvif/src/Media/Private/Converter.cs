@@ -103,13 +103,12 @@ namespace Telvonex.Onvif.Media.Private
             {
                 return null;
             }
-            // The supported profiles list is not null-checked, unlike the resolutions. A null list
-            // throws here.
+            // A device that lists no supported profiles gives an empty list.
             return new Media.Mpeg4Options(
                 ToIntRange(source.EncodingIntervalRange),
                 ToIntRange(source.GovLengthRange),
                 ToIntRange(source.FrameRateRange),
-                source.Mpeg4ProfilesSupported.Select(ToMpeg4Profile).ToArray(),
+                (source.Mpeg4ProfilesSupported ?? new Api.Mpeg4Profile[0]).Select(ToMpeg4Profile).ToArray(),
                 ToVideoResolutions(source.ResolutionsAvailable));
         }
 
@@ -431,7 +430,7 @@ namespace Telvonex.Onvif.Media.Private
         {
             if (source == null)
             {
-                return null;
+                return new Media.H264Profile[0];
             }
             return source.Select(ToH264Profile).ToArray();
         }
