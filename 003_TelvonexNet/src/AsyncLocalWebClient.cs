@@ -41,8 +41,9 @@ namespace Telvonex.Net
             }
             finally
             {
-                // Detached whether the download succeeded or faulted.
+                // Detached and disposed whether the download succeeded or faulted.
                 webClient.DownloadStringCompleted -= completedHandler;
+                webClient.Dispose();
             }
         }
     }

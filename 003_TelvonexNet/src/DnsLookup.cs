@@ -33,12 +33,13 @@ namespace Telvonex.Net
             {
                 // Only SocketException is wrapped as ResolveHostNameException; other exceptions
                 // propagate unchanged.
-                Logger.Warn("Unable to look up hostname {0}", e);
+                Logger.Warn("Unable to look up hostname {0}: {1}", hostName, e);
                 throw new ResolveHostNameException("The provided hostname can not be resolved to an IP address.", e);
             }
 
-            // Either list being empty after filtering counts as unresolvable.
-            if (entry.AddressList.Length == 0 || entryLocalhost.AddressList.Length == 0)
+            // The host's list being empty after filtering counts as unresolvable; an empty local
+            // list only means that no address matches it below.
+            if (entry.AddressList.Length == 0)
             {
                 Logger.Warn("List is empty");
                 throw new ResolveHostNameException("The provided hostname can not be resolved to an IP address.");

@@ -101,7 +101,11 @@ namespace Telvonex.Net
         private static string QuoteUrlPath(string str, bool quoteSpace)
         {
             var sb = new StringBuilder();
-            foreach (char c in str)
+            // One encoder for the whole string holds a high surrogate until its low surrogate
+            // follows, so a pair outside the BMP gives its single 4-byte sequence.
+            var encoder = new UTF8Encoding().GetEncoder();
+            // A null value gives an empty string, so its pair is sent as "key=".
+            foreach (char c in str ?? string.Empty)
             {
                 if (quoteSpace && c == ' ')
                 {
@@ -117,7 +121,7 @@ namespace Telvonex.Net
                     }
                     else
                     {
-                        sb.Append(ToHexString(c));
+                        sb.Append(ToHexString(c, encoder));
                     }
                 }
             }
@@ -125,11 +129,12 @@ namespace Telvonex.Net
             return sb.ToString();
         }
 
-        private static string ToHexString(char chr)
+        private static string ToHexString(char chr, Encoder encoder)
         {
-            byte[] bytes = new UTF8Encoding().GetBytes(chr.ToString());
+            byte[] bytes = new byte[Encoding.UTF8.GetMaxByteCount(1)];
+            int count = encoder.GetBytes(new[] { chr }, 0, 1, bytes, 0, false);
             var sb = new StringBuilder();
-            for (int i = 0; i < bytes.Length; i++)
+            for (int i = 0; i < count; i++)
             {
                 sb.AppendFormat(CultureInfo.InvariantCulture, "%{0}", Convert.ToString(bytes[i], 16));
             }

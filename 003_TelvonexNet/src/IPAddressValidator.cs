@@ -250,8 +250,13 @@ namespace Telvonex.Net
         /// not or if an error occured in the computation.</returns>
         public static bool IsInSameSubnet(IPAddress address1, IPAddress address2, IPAddress subnetMask)
         {
-            // The mask must have the same byte length as both addresses; if not, GetNetwork throws
-            // ArgumentException instead of returning false.
+            // An address of another family than the mask (IPv6 against an IPv4 mask) is not in
+            // its subnet; GetNetwork would throw for it.
+            if (address1.AddressFamily != subnetMask.AddressFamily || address2.AddressFamily != subnetMask.AddressFamily)
+            {
+                return false;
+            }
+
             IPAddress network1 = GetNetwork(address1, subnetMask);
             IPAddress network2 = GetNetwork(address2, subnetMask);
 
@@ -280,13 +285,12 @@ namespace Telvonex.Net
 
             try
             {
-                // Only FormatException is caught; an ArgumentException from mismatched address
-                // families, or an overflow from a mask number like "/99999999999", is passed on to
-                // the caller.
+                // A FormatException from the ranges, or an ArgumentException from mismatched address
+                // families, means incorrect input and so false.
                 IPRange[] ranges = IPRange.ParseMultiple(ipRanges);
                 return IsIPRangesInSameSubnet(ranges, addr, mask);
             }
-            catch (FormatException)
+            catch (Exception e) when (e is FormatException || e is ArgumentException)
             {
                 return false;
             }

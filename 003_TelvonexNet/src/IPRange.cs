@@ -166,8 +166,8 @@ namespace Telvonex.Net
         }
 
         /// <summary>
-        /// Only a FormatException counts as invalid; other parse errors, such as an out-of-range
-        /// mask number, are still thrown.
+        /// Only a FormatException counts as invalid; every parse error of the text, an
+        /// out-of-range mask number included, is one.
         /// </summary>
         public static bool IsValidIPRanges(string ipRanges)
         {
@@ -391,10 +391,9 @@ namespace Telvonex.Net
         {
             IPAddress first = ParseFirstAddress(address);
 
-            // Non-numeric text throws FormatException from Convert; a number too large for an int
-            // throws OverflowException instead.
-            int subnet = Convert.ToInt32(subnetMask, CultureInfo.InvariantCulture);
-            if (subnet < 0 || subnet > 32)
+            // Non-numeric text and a number too large for an int both throw FormatException.
+            int subnet;
+            if (!int.TryParse(subnetMask, NumberStyles.Integer, CultureInfo.InvariantCulture, out subnet) || subnet < 0 || subnet > 32)
             {
                 throw new FormatException("Invalid mask number (0-32): " + address + "/" + subnetMask);
             }

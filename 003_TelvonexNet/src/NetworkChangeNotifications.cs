@@ -95,14 +95,15 @@ namespace Telvonex.Net
                 this.hysteresis = hysteresis;
                 this.ct = ct;
                 this.notifications = notifications;
-
-                ct.Register(CancelReceiveChangedEvents);
             }
 
             public void StartReceiveChangedEvents()
             {
                 Log.Debug("Starting");
                 networkChange.NetworkChanged += NetworkChanged;
+                // Registered after subscribing: a token that is already cancelled runs the
+                // callback at once, and it then has a handler to remove.
+                ct.Register(CancelReceiveChangedEvents);
             }
 
             private void CancelReceiveChangedEvents()

@@ -13,20 +13,27 @@ namespace Telvonex.Net
         /// </summary>
         public event EventHandler<EventArgs> NetworkChanged
         {
-            // Each add and remove also attaches or detaches the static NetworkChange handlers
-            // alongside the subscriber.
+            // The static NetworkChange handlers are attached with the first subscriber and
+            // detached with the last, so each change reaches every subscriber once.
             add
             {
+                if (NetworkChangedImpl == null)
+                {
+                    NetworkChange.NetworkAddressChanged += NetworkAddressChanged;
+                    NetworkChange.NetworkAvailabilityChanged += NetworkAvailabilityChanged;
+                }
+
                 NetworkChangedImpl += value;
-                NetworkChange.NetworkAddressChanged += NetworkAddressChanged;
-                NetworkChange.NetworkAvailabilityChanged += NetworkAvailabilityChanged;
             }
 
             remove
             {
                 NetworkChangedImpl -= value;
-                NetworkChange.NetworkAddressChanged -= NetworkAddressChanged;
-                NetworkChange.NetworkAvailabilityChanged -= NetworkAvailabilityChanged;
+                if (NetworkChangedImpl == null)
+                {
+                    NetworkChange.NetworkAddressChanged -= NetworkAddressChanged;
+                    NetworkChange.NetworkAvailabilityChanged -= NetworkAvailabilityChanged;
+                }
             }
         }
 

@@ -44,6 +44,7 @@ namespace Tests.Net
             Assert.Throws<FormatException>(() => IPRange.Parse("1.2.3.4,1.2.3.5"));
             Assert.False(IPRange.IsValidIPRanges("1.2.3.4,"));
             Assert.False(IPRange.IsValidIPRanges("1.2.3"));
+            Assert.False(IPRange.IsValidIPRanges("1.2.3.0/99999999999"));
             Assert.True(IPRange.IsValidIPRanges("1.2.3.4, 1.2.*"));
         }
 
@@ -60,6 +61,8 @@ namespace Tests.Net
             Assert.False(IPAddressValidator.IsValidSubnetMask("255.0.255.0"));
             Assert.True(IPAddressValidator.IsInSameSubnet("10.0.5.1", "10.0.9.1", "255.255.240.0"));
             Assert.False(IPAddressValidator.IsInSameSubnet("10.0.5.1", "10.0.17.1", "255.255.240.0"));
+            Assert.False(IPAddressValidator.IsInSameSubnet("fe80::1", "10.0.5.1", "255.255.240.0"));
+            Assert.False(IPAddressValidator.IsIPRangesInSameSubnet("10.0.5.1-10.0.15.9", "fe80::1", "255.255.240.0"));
             Assert.True(IPAddressValidator.IsIPRangesInSameSubnet("10.0.5.1-10.0.15.9,10.0.0.0/20", "10.0.1.1", "255.255.240.0"));
             Assert.False(IPAddressValidator.IsIPRangesInSameSubnet("10.0.5.1-10.0.16.9", "10.0.1.1", "255.255.240.0"));
             Assert.Equal(new[] { IPAddress.Loopback }, IPAddressValidator.FilterOutIPv6(new[] { IPAddress.IPv6Loopback, IPAddress.Loopback }));

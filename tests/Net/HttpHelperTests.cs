@@ -69,9 +69,10 @@ namespace Tests.Net
             parameters.Add("a", "1");
             parameters.Add("empty", "");
             parameters.Add("text", "x y&z=é€");
+            parameters.Add("none", null);
 
             Assert.Equal("a=1&text=x+y%26z%3d%e9%e2%82%ac", parameters.GetParameterString(true));
-            Assert.Equal("a=1&empty=&text=x+y%26z%3d%e9%e2%82%ac", parameters.GetParameterString());
+            Assert.Equal("a=1&empty=&text=x+y%26z%3d%e9%e2%82%ac&none=", parameters.GetParameterString());
             Assert.Equal(string.Empty, new FormParameters().GetParameterString());
             Assert.Throws<ArgumentNullException>(() => parameters.Add(null, "v"));
         }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Diagnostics;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Xml.Linq;
@@ -58,11 +59,11 @@ namespace Tests.Net
         }
 
         [Fact]
-        public async Task BonjourReceiverOfTheProviderFindsTheCameraStandIn()
+        public async Task BonjourReceiverOfTheProviderFindsTheCameraStandInAndStopsAfterTheRouteIsGone()
         {
             if (!NetworkNamespace.IsInside)
             {
-                NetworkNamespace.RunInside(GetType(), nameof(BonjourReceiverOfTheProviderFindsTheCameraStandIn));
+                NetworkNamespace.RunInside(GetType(), nameof(BonjourReceiverOfTheProviderFindsTheCameraStandInAndStopsAfterTheRouteIsGone));
                 return;
             }
 
@@ -79,7 +80,8 @@ namespace Tests.Net
                 await receiver.RequestAnnouncementAsync();
                 DiscoveryDevice device;
                 Assert.True(discovered.TryTake(out device, Wait));
-                receiver.Stop();
+                Process.Start("ip", "route del 224.0.0.0/4 dev lo").WaitForExit();
+                Assert.True(Task.Run(() => receiver.Stop()).Wait(Wait));
 
                 Assert.Equal("0A1B2C3D4E5F", device.SerialNumber);
                 Assert.Equal("127.0.0.1:18472", device.Address.ToString());

@@ -79,8 +79,18 @@ namespace Telvonex.Net.Ssdp.Private.Client
                     // missed.
                     RegisterClients();
 
+                    // A client that fails to start is logged; the others still receive and send.
                     foreach (var client in this.clients)
-                        client.StartReceivingPackets();
+                    {
+                        try
+                        {
+                            client.StartReceivingPackets();
+                        }
+                        catch (System.Net.Sockets.SocketException socketException)
+                        {
+                            Log.Warn("Socket exception during start receiving packets: {0}", socketException.Message);
+                        }
+                    }
                 }, ct);
 
                 // Cancellation surfaces as an exception from here; only socket and dispose errors

@@ -227,9 +227,8 @@ namespace Telvonex.Net.Discovery.Private.Protocol.Bonjour
             // for loop below)
             int initial = Math.Max(startOffset, NameResourceRecordMinLength);
             // Starting at 10 or more keeps the lookback down to curByte - 10 at index 0 or above.
-            // The bound keeps curByte + 2 in range. curByte + 3 is not checked, so a match near
-            // the end can throw outside the FormatException path.
-            for (int curByte = initial; curByte < packet.Length - 2; curByte++)
+            // The bound keeps all four address bytes, up to curByte + 3, in range.
+            for (int curByte = initial; curByte < packet.Length - 3; curByte++)
             {
                 //Type A - host address records = we only want type A for bonjour - this provides the IPv4 for that hosname
                 if (packet[curByte - 2] != 0x00 || packet[curByte - 1] != 0x04)

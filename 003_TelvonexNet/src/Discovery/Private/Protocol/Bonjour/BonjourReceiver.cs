@@ -188,6 +188,8 @@ namespace Telvonex.Net.Discovery.Private.Protocol.Bonjour
             catch (SocketException ex)
             {
                 log.Debug("Problems when closing udp client {0}", ex);
+                // Leaving the group failed (the interface went away); close anyway so Receive ends.
+                udpClient.Close();
             }
 
             // Waits only for the consumer. It returns once the producer has completed the queue

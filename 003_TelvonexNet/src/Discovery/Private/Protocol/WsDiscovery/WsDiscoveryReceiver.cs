@@ -40,8 +40,11 @@ namespace Telvonex.Net.Discovery.Private.Protocol.WsDiscovery
 
         private readonly string networkInterfaceId;
         private readonly bool discoverTelvonexOnvifCameras;
+        private readonly Func<string, IWsDiscoveryClient> discoveryClientProvider;
+        private readonly object syncRoot = new object();
         private IWsDiscoveryClient discoveryClient;
         private object userState;
+        private object transmitterUserState;
         private bool isStarted;
 
         /// <summary>
@@ -68,8 +71,8 @@ namespace Telvonex.Net.Discovery.Private.Protocol.WsDiscovery
             this.networkInterfaceId = networkInterfaceId;
             this.discoverTelvonexOnvifCameras = discoverTelvonexOnvifCameras;
             this.profileSComplianceService = profileSComplianceService;
-            // The client is created once per receiver. Stop closes it and sets it to null, so this
-            // instance cannot be started again after Stop.
+            this.discoveryClientProvider = discoveryClientProvider;
+            // Stop closes the client and sets it to null; Start then creates a new one.
             discoveryClient = discoveryClientProvider(networkInterfaceId);
             discoveryClient.ProgressChanged += FindProgressChanged;
             // WS-Discovery is not bound to a single address, so no IP address is reported.
@@ -98,10 +101,17 @@ namespace Telvonex.Net.Discovery.Private.Protocol.WsDiscovery
             return Task.Factory.StartNew(
                 () =>
                 {
-                    // Both searches share userState, so a single CancelAsync in Stop cancels both
-                    // of them.
-                    discoveryClient.FindAsync(GeneralSearch(), userState);
-                    discoveryClient.FindAsync(NetworkVideoTransmitterSearch(), userState);
+                    // The discovery client refuses a user state that is already in use, so each
+                    // search has its own; Stop cancels both. The lock keeps Stop, which may run
+                    // before this task, from closing the client under the searches.
+                    lock (syncRoot)
+                    {
+                        if (isStarted)
+                        {
+                            discoveryClient.FindAsync(GeneralSearch(), userState);
+                            discoveryClient.FindAsync(NetworkVideoTransmitterSearch(), transmitterUserState);
+                        }
+                    }
                 },
                 TaskCreationOptions.LongRunning);
         }
@@ -114,7 +124,14 @@ namespace Telvonex.Net.Discovery.Private.Protocol.WsDiscovery
                 throw new InvalidOperationException("The receiver is already started");
             }
 
+            if (discoveryClient == null)
+            {
+                discoveryClient = discoveryClientProvider(networkInterfaceId);
+                discoveryClient.ProgressChanged += FindProgressChanged;
+            }
+
             userState = new object();
+            transmitterUserState = new object();
             isStarted = true;
             return isStarted;
         }
@@ -127,10 +144,14 @@ namespace Telvonex.Net.Discovery.Private.Protocol.WsDiscovery
                 throw new InvalidOperationException("The receiver is not started");
             }
 
-            isStarted = false;
-            discoveryClient.CancelAsync(userState);
-            discoveryClient.Close();
-            discoveryClient = null;
+            lock (syncRoot)
+            {
+                isStarted = false;
+                discoveryClient.CancelAsync(userState);
+                discoveryClient.CancelAsync(transmitterUserState);
+                discoveryClient.Close();
+                discoveryClient = null;
+            }
         }
 
         private void FindProgressChanged(object sender, WsDiscoveryDeviceEventArgs e)
