@@ -167,6 +167,94 @@ namespace Tests.AcsCore
             }
 
             Assert.Throws<MediaException>(() => MediaFileFormatHandler.ReadMediaFrame(reader, MediaFileFormatHandler.CurrentVersion));
+
+            var tampered = new MemoryStream();
+            MediaFileFormatHandler.WriteMediaFrame(new MediaFrame(MajorFormat.Video, true, false, T0, new byte[] { 1, 2, 3 }), new BinaryWriter(tampered));
+            var bytes = tampered.ToArray();
+            bytes[21]++;    // the first payload byte, after the 21 header bytes
+            Assert.Equal(DigitalSignatureResult.Fail, MediaFileFormatHandler.ReadMediaFrame(new BinaryReader(new MemoryStream(bytes)), MediaFileFormatHandler.CurrentVersion).DigitalSignatureValidity);
+        }
+
+        [Fact]
+        public void AForcedSplitOnADeltaFrameStartsTheNextFileWithItsHeaders()
+        {
+            var recordings = new FolderRecordings(folder);
+            var writer = new MultipleFileWriter(recordings, new FileSizeSplittingStrategyExtended(1000, 3000));
+            writer.Start();
+            writer.Write(MediaType);
+            writer.Write(new MediaFrame(MajorFormat.Configuration, false, false, T0, new byte[] { 0, 0, 0, 1, 0x67 }));
+            var refused = new List<int>();
+            for (var i = 0; i < 24; i++)
+            {
+                try
+                {
+                    writer.Write(new MediaFrame(MajorFormat.Video, i % 20 == 0, false, VideoTime(i), new byte[500]));
+                }
+                catch (Exception e) when (e is MediaException || e is ArgumentException)
+                {
+                    refused.Add(i);    // the frame that forces the split, then the ones before the next key frame
+                }
+            }
+
+            writer.Stop();
+            Assert.Equal(Enumerable.Range(6, 14), refused);
+            var frames = Read(recordings, T0, VideoTime(23), StartPosition.BeforeOrAtStartTime);
+            Assert.Equal(Enumerable.Range(0, 6).Concat(Enumerable.Range(20, 4)), VideoIndexes(frames));
+            Assert.Equal(2, frames.Count(f => f.MajorFormat == MajorFormat.Configuration));
+        }
+
+        [Fact]
+        public void AFailedRenewalLeavesTheWritersStoppedSoTheyStartAgain()
+        {
+            var mediaRecordings = new FolderRecordings(folder);
+            var metadataRecordings = new FolderRecordings(folder);
+            var media = new MultipleFileWriter(mediaRecordings, new FileSizeSplittingStrategy(1000000));
+            var metadata = new MetadataFileWriter(metadataRecordings);
+            var blocked = new[] { mediaRecordings.PathOf(2, MediaFileFormatHandler.DefaultFileNameSuffix), metadataRecordings.PathOf(2, MetadataFileFormatHandler.DefaultFileNameSuffix) };
+            Array.ForEach(blocked, path => Directory.CreateDirectory(path));    // the next files cannot be created
+            media.Start();
+            metadata.Start();
+            media.Write(MediaType);
+            metadata.Write(new MediaFrame(MajorFormat.Metadata, false, false, T0, Encoding.UTF8.GetBytes("<event 0/>")));
+            Assert.Throws<MediaException>(() => mediaRecordings.RequestRenewal());
+            Assert.Throws<MediaException>(() => metadataRecordings.RequestRenewal());
+            media.Write(new MediaFrame(MajorFormat.Video, true, false, T0, new byte[1]));
+            metadata.Write(new MediaFrame(MajorFormat.Metadata, false, false, T0.AddSeconds(1), Encoding.UTF8.GetBytes("<event 1/>")));
+
+            Array.ForEach(blocked, path => Directory.Delete(path));
+            media.Start();
+            metadata.Start();
+            media.Write(MediaType);
+            media.Write(new MediaFrame(MajorFormat.Video, true, false, VideoTime(2), new byte[1]));
+            metadata.Write(new MediaFrame(MajorFormat.Metadata, false, false, T0.AddSeconds(2), Encoding.UTF8.GetBytes("<event 2/>")));
+            media.Stop();
+            metadata.Stop();
+            Assert.Equal(new[] { 2 }, VideoIndexes(Read(mediaRecordings, T0, VideoTime(2), StartPosition.BeforeOrAtStartTime)));
+            using (var reader = new MetadataFileReader(metadataRecordings))
+            {
+                reader.SetTimeInterval(T0, T0.AddHours(1));
+                reader.Start();
+                Assert.Equal(new[] { "<event 0/>", "<event 2/>" }, ReadAll(reader).Where(f => f.MajorFormat == MajorFormat.Metadata).Select(f => Encoding.UTF8.GetString(f.GetData())));
+            }
+        }
+
+        [Fact]
+        public void DisposingStartedWritersStopsThemAndDetachesThemFromRenewals()
+        {
+            var recordings = new FolderRecordings(folder);
+            var media = new MultipleFileWriter(recordings, new FileSizeSplittingStrategy(1000000));
+            var metadata = new MetadataFileWriter(recordings);
+            media.Start();
+            metadata.Start();
+            Frames().ToList().ForEach(media.Write);
+            metadata.Write(new MediaFrame(MajorFormat.Metadata, false, false, T0, Encoding.UTF8.GetBytes("<event/>")));
+            media.Dispose();
+            metadata.Dispose();
+            recordings.RequestRenewal();
+
+            Assert.False(File.Exists(recordings.PathOf(2, MediaFileFormatHandler.DefaultFileNameSuffix)));
+            Assert.False(File.Exists(recordings.PathOf(2, MetadataFileFormatHandler.DefaultFileNameSuffix)));
+            Assert.Equal(Enumerable.Range(0, 100), VideoIndexes(Read(recordings, T0, VideoTime(99), StartPosition.BeforeOrAtStartTime)));
         }
 
         [Fact]

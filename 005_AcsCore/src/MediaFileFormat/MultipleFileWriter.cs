@@ -136,7 +136,6 @@ namespace AcsCore.MediaFileFormat
 		{
 			ThrowIfDisposed();
 			log.Debug("Start");
-			recordingStreamProvider.RenewalRequested += OnRecordingStreamProviderOnRenewalRequested;
 
 			lock (syncRoot)
 			{
@@ -155,6 +154,7 @@ namespace AcsCore.MediaFileFormat
 				StartFileWriters();
 
 				state = State.Started;
+				recordingStreamProvider.RenewalRequested += OnRecordingStreamProviderOnRenewalRequested;
 			}
 		}
 
@@ -198,6 +198,7 @@ namespace AcsCore.MediaFileFormat
 		private void DisposeManagedResources()
 		{
 			log.Debug("Disposing");
+			Stop();
 
 			if (mediaBinaryWriter != null)
 			{
@@ -234,7 +235,13 @@ namespace AcsCore.MediaFileFormat
 
 		private void OnRecordingStreamProviderOnRenewalRequested(object sender, EventArgs e)
 		{
-			BreakFiles();
+			lock (syncRoot)
+			{
+				if (state == State.Started)
+				{
+					BreakFiles();
+				}
+			}
 		}
 
 		private void CloseIndexBinaryWriter()
@@ -321,7 +328,16 @@ namespace AcsCore.MediaFileFormat
 				else if (fileSplittingStrategy.MustSplitFile(mediaFormatWriter))
 				{
 					log.Warn("Breaking index and media files without receiving a video sync point.");
-					BreakFiles();
+					recordingStreamProvider.RequestRenewal();
+					fileFormatWriter.Write(mediaTypeFrame);
+					if (streamInfoFrame != null)
+					{
+						fileFormatWriter.Write(streamInfoFrame);
+					}
+					if (configurationFrame != null)
+					{
+						fileFormatWriter.Write(configurationFrame);
+					}
 					throw new MediaException("Must break index and media files without receiving a video sync point.");
 				}
 			}
@@ -379,6 +395,8 @@ namespace AcsCore.MediaFileFormat
 			catch (MediaException)
 			{
 				log.Info("Close resources");
+				state = State.Stopped;
+				recordingStreamProvider.RenewalRequested -= OnRecordingStreamProviderOnRenewalRequested;
 				StopFileWriters();
 				if (indexBinaryWriter != null)
 				{

@@ -10,8 +10,7 @@ namespace AcsCore.MediaFileFormat
 			uint signature = 0;
 			if (mediaFrame != null)
 			{
-				signature = CalculateChecksum(mediaFrame.GetData().Length, signature);
-				signature = CalculateChecksum(mediaFrame.StartTime.Ticks, signature);
+				signature = CalculateChecksum(mediaFrame.GetData(), mediaFrame.StartTime.Ticks);
 			}
 			return signature;
 		}
@@ -26,11 +25,31 @@ namespace AcsCore.MediaFileFormat
 			signature = CalculateChecksum(data.Length, signature);
 			signature = CalculateChecksum(startTime.Ticks, signature);
 
-			if (previousResult == 0)
+			// A signature of the older form covers only the length and the low bits of the start
+			// time, so it cannot tell whether the payload is intact.
+			if (previousResult == 0 || previousResult == signature)
 			{
 				return DigitalSignatureResult.Unknown;
 			}
-			return (signature == previousResult) ? DigitalSignatureResult.Pass : DigitalSignatureResult.Fail;
+			return (CalculateChecksum(data, startTime.Ticks) == previousResult) ? DigitalSignatureResult.Pass : DigitalSignatureResult.Fail;
+		}
+
+		/// <summary>
+		/// FNV-1a over the eight bytes of the start time and every payload byte, so a change to
+		/// either changes the signature.
+		/// </summary>
+		private static uint CalculateChecksum(byte[] data, long startTimeTicks)
+		{
+			uint checksum = 2166136261;
+			for (int i = 0; i < 8; i++)
+			{
+				checksum = (checksum ^ (byte)(startTimeTicks >> (i * 8))) * 16777619;
+			}
+			foreach (byte value in data)
+			{
+				checksum = (checksum ^ value) * 16777619;
+			}
+			return checksum;
 		}
 
 		private static uint CalculateChecksum(int dataLength, uint checksum)

@@ -78,10 +78,6 @@ namespace AcsCore.MediaFileFormat.Metadata
             this.ThrowIfDisposed();
             this.log.Debug("Start");
 
-            // The handler is attached before the state check, so a second Start adds it again
-            // before throwing.
-            this.recordingStreamProvider.RenewalRequested += this.OnRecordingStreamProviderOnRenewalRequested;
-
             lock (this.syncRoot)
             {
                 if (this.state == State.Started)
@@ -96,6 +92,10 @@ namespace AcsCore.MediaFileFormat.Metadata
                 this.StartFileWriter();
 
                 this.state = State.Started;
+
+                // The handler is attached only once the file is open, so a second or a failed
+                // Start leaves no handler behind.
+                this.recordingStreamProvider.RenewalRequested += this.OnRecordingStreamProviderOnRenewalRequested;
             }
         }
 
@@ -239,6 +239,10 @@ namespace AcsCore.MediaFileFormat.Metadata
 
         private void DisposeManagedResources()
         {
+            // A writer disposed while started is stopped first, so its handler is detached and
+            // its buffered data is flushed into the file it closes.
+            this.Stop();
+
             if (this.metadataBinaryWriter != null)
             {
                 this.metadataBinaryWriter.Dispose();
@@ -247,11 +251,18 @@ namespace AcsCore.MediaFileFormat.Metadata
         }
 
         /// <summary>
-        /// The event can fire on another thread, and BreakFiles runs without taking syncRoot.
+        /// The event can fire on another thread, so BreakFiles runs under syncRoot, and only while
+        /// started.
         /// </summary>
         private void OnRecordingStreamProviderOnRenewalRequested(object sender, EventArgs e)
         {
-            this.BreakFiles();
+            lock (this.syncRoot)
+            {
+                if (this.state == State.Started)
+                {
+                    this.BreakFiles();
+                }
+            }
         }
 
         /// <summary>
@@ -374,8 +385,18 @@ namespace AcsCore.MediaFileFormat.Metadata
         private void BreakFiles()
         {
             // Stop then Start closes the current file and opens the next one from the provider.
+            // If the next one cannot be opened, the writer is left as Stop leaves it.
             this.StopFileWriter();
-            this.StartFileWriter();
+            try
+            {
+                this.StartFileWriter();
+            }
+            catch (MediaException)
+            {
+                this.state = State.Stopped;
+                this.recordingStreamProvider.RenewalRequested -= this.OnRecordingStreamProviderOnRenewalRequested;
+                throw;
+            }
         }
     }
 }
