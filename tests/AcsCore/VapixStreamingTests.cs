@@ -151,6 +151,7 @@ namespace Tests.AcsCore
             var mjpeg = new VideoConfiguration(new VideoView(), new VideoEncodingConfiguration(VideoEncoding.Mjpeg, "320x240"), VideoConfiguration.MaxTargetFrameRate);
             Assert.Equal("http://127.0.0.1:15905/telvonex-cgi/mjpg/video.cgi?camera=1&req_fps=1000&resolution=320x240&showlength=1", VapixMjpegUrlBuilder.GetUrl(Camera(firmwareGeneration: 2), mjpeg).ToString());
             Assert.Equal("http://127.0.0.1:15905/telvonex-cgi/mjpg/video.cgi?camera=1&fps=0&resolution=320x240", VapixMjpegUrlBuilder.GetUrl(Camera(), mjpeg).ToString());
+            Assert.Equal("http://127.0.0.1:15905/telvonex-cgi/mjpg/video.cgi?camera=1", VapixMjpegUrlBuilder.GetUrl(Camera(), new VapixMediaStreamConfiguration("quality").VideoConfiguration).ToString());
         }
     }
 }

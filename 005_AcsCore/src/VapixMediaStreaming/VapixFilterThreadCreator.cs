@@ -149,8 +149,7 @@ namespace AcsCore.VapixMediaStreaming
                 mediaFormatVerifier.Output = asynchronousFrameBuffer;
 
                 // MJPEG goes over multipart HTTP, while H.264 and H.265 go over RTSP tunnelled in
-                // HTTP; other encodings, such as the JPEG set by the profile-only configuration,
-                // are rejected here.
+                // HTTP; other encodings, such as JPEG, are rejected here.
                 switch (requestedVideoEncoding)
                 {
                     case VideoEncoding.MJPEG:

@@ -79,11 +79,11 @@ namespace AcsCore.VapixMediaStreaming
             ThrowIfStreamProfileContainsWhiteSpace(profile);
 
             this.AudioRequest = AudioRequest.Unessential;
-            // Builds video view 0 with JPEG encoding, so this configuration is turned down by the
-            // filter creator's encoding switch unless something else handles it.
+            // Builds video view 0 with M-JPEG encoding, which the filter creator streams over
+            // HTTP multipart.
             this.VideoConfiguration = new VideoConfiguration(
                 new VideoView(0, false),
-                new VideoEncodingConfiguration(VideoEncoding.JPEG),
+                new VideoEncodingConfiguration(VideoEncoding.MJPEG),
                 null,
                 null);
 
