@@ -101,10 +101,6 @@ namespace AcsCore.AsfExport
                 throw new InvalidOperationException("Cannot start when state is " + state);
             }
 
-            // The state is set before the writer is created, so if creation or the capability
-            // check throws, Start cannot be called again and Stop will still try to end recording.
-            state = State.Started;
-
             telvonexFileWriter = new TelvonexFileWriter();
 
             if (!telvonexFileWriter.CheckRecordingCapability())
@@ -134,6 +130,10 @@ namespace AcsCore.AsfExport
             mediaTypeFrame = null;
             lastVideoTime = null;
             lastAudioTime = null;
+
+            // Set last, so if creating the writer or the capability check throws, the writer stays
+            // stopped: Start can be called again and Stop does not end a recording never begun.
+            state = State.Started;
         }
 
 

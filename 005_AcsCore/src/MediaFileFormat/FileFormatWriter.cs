@@ -199,8 +199,6 @@ namespace AcsCore.MediaFileFormat
 
                 // Clearing these resets the per-section ordering and the start detection.
                 // mediaTypeFrame is kept, so a second MediaType frame is rejected after a restart.
-                this.state = State.Started;
-
                 this.startTime = null;
                 this.lastVideoAudioFrame = null;
                 this.lastVideoTime = null;
@@ -208,8 +206,10 @@ namespace AcsCore.MediaFileFormat
 
                 this.VideoFrameCounter = 0;
 
-                // Each Start opens a new index section, and Stop closes it.
+                // Each Start opens a new index section, and Stop closes it. The writer counts as
+                // started only once the section is open.
                 this.indexFormatWriter.StartSection();
+                this.state = State.Started;
             }
         }
 

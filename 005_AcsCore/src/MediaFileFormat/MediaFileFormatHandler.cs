@@ -289,9 +289,8 @@ namespace AcsCore.MediaFileFormat
         private static MediaFrame RemoveAacAuHeaderIfNecessary(MediaFrame frame, bool isAudioFormatAac)
         {
             // Audio frames of version 2 and older carry a four-byte AU header in front of the AAC
-            // payload; it is stripped here. Payloads shorter than four bytes make the new array
-            // size negative.
-            if (frame.MajorFormat == MajorFormat.Audio && isAudioFormatAac)
+            // payload; it is stripped here. A payload shorter than the header is returned as is.
+            if (frame.MajorFormat == MajorFormat.Audio && isAudioFormatAac && frame.GetData().Length >= AacHbrAuHeaderLength)
             {
                 byte[] originalData = frame.GetData();
                 byte[] newData = new byte[originalData.Length - AacHbrAuHeaderLength];

@@ -125,10 +125,9 @@ namespace AcsCore.MediaFileFormat
         {
             effectiveFrameRateCalculator.Reset();
             syncPointFrameRateCalculator.Reset();
-            // IsFrameRateLimited is left as is here, so a previous limitation is still reported
-            // after Reset.
             isWaitingForSyncPoint = true;
             latestTimestamp = DateTime.MinValue;
+            IsFrameRateLimited = false;
         }
         #endregion
 
