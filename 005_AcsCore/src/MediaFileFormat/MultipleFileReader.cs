@@ -393,11 +393,15 @@ namespace AcsCore.MediaFileFormat
                 RecordingStreamPair recordingStreamPair;
                 try
                 {
-                    // Only IOException is caught here. Read errors in the new file are handled by
-                    // the outer catch clauses.
+                    // Only errors opening the next file are caught here. Read errors in the new
+                    // file are handled by the outer catch clauses.
                     recordingStreamPair = recordingStreamSearcher.GetNextRecordingStreamPair(latestFrameTime, currentStopTime);
                 }
                 catch (IOException e)
+                {
+                    return HandleErrorWhenEndOfStream(e);
+                }
+                catch (UnauthorizedAccessException e)
                 {
                     return HandleErrorWhenEndOfStream(e);
                 }

@@ -441,6 +441,10 @@ namespace AcsCore.MediaFileFormat.Metadata
                 {
                     return this.HandleErrorWhenEndOfStream(e);
                 }
+                catch (UnauthorizedAccessException e)
+                {
+                    return this.HandleErrorWhenEndOfStream(e);
+                }
 
                 if (metadataStream == null)
                 {
