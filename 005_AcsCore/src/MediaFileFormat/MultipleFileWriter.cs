@@ -311,9 +311,18 @@ namespace AcsCore.MediaFileFormat
 		{
 			if (isFileBreakPending && mediaFrame.MajorFormat == MajorFormat.Video)
 			{
-				if (mediaFrame.IsSyncPoint)
+				// A forced break without a sync point renews the files the same way, then refuses
+				// the frame.
+				if (mediaFrame.IsSyncPoint || fileSplittingStrategy.MustSplitFile(mediaFormatWriter))
 				{
-					log.Debug("Breaking index and media files after receiving a video sync point.");
+					if (mediaFrame.IsSyncPoint)
+					{
+						log.Debug("Breaking index and media files after receiving a video sync point.");
+					}
+					else
+					{
+						log.Warn("Breaking index and media files without receiving a video sync point.");
+					}
 					recordingStreamProvider.RequestRenewal();
 					fileFormatWriter.Write(mediaTypeFrame);
 					if (streamInfoFrame != null)
@@ -324,21 +333,10 @@ namespace AcsCore.MediaFileFormat
 					{
 						fileFormatWriter.Write(configurationFrame);
 					}
-				}
-				else if (fileSplittingStrategy.MustSplitFile(mediaFormatWriter))
-				{
-					log.Warn("Breaking index and media files without receiving a video sync point.");
-					recordingStreamProvider.RequestRenewal();
-					fileFormatWriter.Write(mediaTypeFrame);
-					if (streamInfoFrame != null)
+					if (!mediaFrame.IsSyncPoint)
 					{
-						fileFormatWriter.Write(streamInfoFrame);
+						throw new MediaException("Must break index and media files without receiving a video sync point.");
 					}
-					if (configurationFrame != null)
-					{
-						fileFormatWriter.Write(configurationFrame);
-					}
-					throw new MediaException("Must break index and media files without receiving a video sync point.");
 				}
 			}
 		}
