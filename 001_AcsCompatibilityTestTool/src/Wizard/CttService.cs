@@ -10,7 +10,6 @@ using AcsCtt.Core.Output;
 using Telvonex.Core.DependencyInjection;
 using Telvonex.Core.Logging;
 using Telvonex.Onvif;
-using InvalidAdminCredentialException = AcsCtt.Core.DeviceTester.InvalidAdminCredentialsException;
 
 namespace AcsCompatibilityTestTool.Wizard
 {
