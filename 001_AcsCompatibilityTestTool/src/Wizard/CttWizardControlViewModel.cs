@@ -117,9 +117,9 @@ namespace AcsCompatibilityTestTool.Wizard
             // still loading.
             NotifyAllPropertiesChanged();
 
-            var take2result = await CurrentWizardPage.ApplyWizardDataToPageAsync(wizardState);
+            var applyResult = await CurrentWizardPage.ApplyWizardDataToPageAsync(wizardState);
             // A page that fails to load still stays current; only its warning is shown.
-            if (!take2result)
+            if (!applyResult)
             {
                 Log.Info("Apply to wizard data to page {0} failed.", currentPageIndex);
                 WarningText = CurrentWizardPage.WarningText;
@@ -164,8 +164,8 @@ namespace AcsCompatibilityTestTool.Wizard
             CurrentWizardPage = wizardPages[0];
             Log.Info("Navigated to first page");
 
-            var take2Result = await CurrentWizardPage.ApplyWizardDataToPageAsync(wizardState);
-            if (!take2Result)
+            var applyResult = await CurrentWizardPage.ApplyWizardDataToPageAsync(wizardState);
+            if (!applyResult)
             {
                 Log.Info("Apply to wizard data to page 0 failed.");
                 WarningText = CurrentWizardPage.WarningText;
