@@ -45,8 +45,8 @@ namespace AcsCompatibilityTestTool
         {
             base.OnStartup(e);
             var outputPath = Path.Combine(Path.GetTempPath(), AcsCttOutput);
-            var appOntPath = GetApplicationDirectory();
-            applicationLog = Path.Combine(appOntPath, ApplicationLogFileName);
+            var applicationDirectory = GetApplicationDirectory();
+            applicationLog = Path.Combine(applicationDirectory, ApplicationLogFileName);
             // Resolving objects
             var builder = new ContainerBuilder();
             builder.ExcludedTypes(typeof (IConcurrentObservableCollection<>), typeof (ConcurrentObservableCollection<>));
