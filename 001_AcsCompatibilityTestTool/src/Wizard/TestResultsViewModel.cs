@@ -72,7 +72,7 @@ namespace AcsCompatibilityTestTool.Wizard
 
         private readonly IVideoPlayer videoPlayer;
 
-        private string outputFile;
+        private string videoFolderPath;
 
         private int retryCounter;
 
@@ -386,11 +386,11 @@ namespace AcsCompatibilityTestTool.Wizard
             outputWizardState.Password = wizardState.Password;
             outputWizardState.TestResultPath = wizardState.TestResultPath;
 
-            // outputFile is set only after PlayVideo has run, so nothing is deleted if no video
+            // videoFolderPath is set only after PlayVideo has run, so nothing is deleted if no video
             // was extracted.
-            if (outputFile != null)
+            if (videoFolderPath != null)
             {
-                DeleteFilesInDirectory(outputFile);
+                DeleteFilesInDirectory(videoFolderPath);
             }
 
             return true;
@@ -429,10 +429,10 @@ namespace AcsCompatibilityTestTool.Wizard
             // The folder name is the zip path without its extension plus "VideoFiles"; for
             // "C:\r\Result.zip" it is "C:\r\ResultVideoFiles". The path must contain ".zip", which
             // TestSetupViewModel adds when missing.
-            outputFile = wizardResultPathZip.Substring(0, wizardResultPathZip.LastIndexOf(".zip", StringComparison.OrdinalIgnoreCase)) + "VideoFiles";
+            videoFolderPath = wizardResultPathZip.Substring(0, wizardResultPathZip.LastIndexOf(".zip", StringComparison.OrdinalIgnoreCase)) + "VideoFiles";
             // CreateDirectory does nothing if the folder already exists, so repeated plays reuse
             // it.
-            Directory.CreateDirectory(outputFile);
+            Directory.CreateDirectory(videoFolderPath);
 
             bool hasVideoFiles = false;
             try
@@ -446,7 +446,7 @@ namespace AcsCompatibilityTestTool.Wizard
                             // Entries are flattened by Name, and the true flag overwrites earlier
                             // copies, so same-named files in different zip folders replace each
                             // other.
-                            zipArchiveEntry.ExtractToFile(Path.Combine(outputFile, zipArchiveEntry.Name), true);
+                            zipArchiveEntry.ExtractToFile(Path.Combine(videoFolderPath, zipArchiveEntry.Name), true);
                             hasVideoFiles = true;
                         }
                     }
@@ -479,7 +479,7 @@ namespace AcsCompatibilityTestTool.Wizard
             }
 
             // Play the video
-            this.videoPlayer.PlayOutputFiles(videoPlayerPath, this.outputFile);
+            this.videoPlayer.PlayOutputFiles(videoPlayerPath, this.videoFolderPath);
             return true;
         }
 
@@ -558,9 +558,9 @@ namespace AcsCompatibilityTestTool.Wizard
 
         private void OnExit(object sender, ExitEventArgs exitEventArgs)
         {
-            if (outputFile != null)
+            if (videoFolderPath != null)
             {
-                DeleteFilesInDirectory(outputFile);
+                DeleteFilesInDirectory(videoFolderPath);
             }
         }
 
