@@ -151,14 +151,14 @@ using Telvonex.UI.Mvvm.Validation;
         /// <summary>
         /// Delete a file in the system.
         /// </summary>
-        /// <param name="folderPath">The path to the file to be deleted</param>
-        public void DeleteOldResultFile(string folderPath)
+        /// <param name="filePath">The path to the file to be deleted</param>
+        public void DeleteOldResultFile(string filePath)
         {
             try
             {
-                if (File.Exists(folderPath))
+                if (File.Exists(filePath))
                 {
-                    File.Delete(folderPath);
+                    File.Delete(filePath);
                 }
             }
             catch (IOException e)
