@@ -405,11 +405,11 @@ namespace AcsCompatibilityTestTool.Wizard
         { 
             try
             {
-                DirectoryInfo files = new DirectoryInfo(folderPath);
+                DirectoryInfo directoryInfo = new DirectoryInfo(folderPath);
                 // The read-only flag is cleared on the folder itself before deleting, so Delete
                 // does not refuse it.
-                files.Attributes = files.Attributes & ~FileAttributes.ReadOnly;
-                files.Delete(true);
+                directoryInfo.Attributes = directoryInfo.Attributes & ~FileAttributes.ReadOnly;
+                directoryInfo.Delete(true);
                 return true;
             }
             catch (IOException e)
