@@ -2,7 +2,7 @@ using Telvonex.Core.Contracts;
 using Telvonex.Core.Logging;
 using Telvonex.MediaStreaming;
 using Server.Streaming.MediaStreamingClient;
-using Text = CA.Core.Text.Txt;
+using CA.Core.Text;
 using VideoEncoding = Server.Streaming.MediaStreamingClient.VideoEncoding;
 
 namespace AcsCtt.Core.Tests.Private.Streaming.Private.FilterChain.Filters
@@ -75,7 +75,7 @@ namespace AcsCtt.Core.Tests.Private.Streaming.Private.FilterChain.Filters
             VideoEncoding expected = this.mediaProfileInfo.Profile.Encoding;
             if (actual != expected)
             {
-                throw new MediaException(Text.I($"Expected {expected}, but received {actual} instead."));
+                throw new MediaException(Txt.I($"Expected {expected}, but received {actual} instead."));
             }
         }
 
@@ -87,8 +87,8 @@ namespace AcsCtt.Core.Tests.Private.Streaming.Private.FilterChain.Filters
             // 640x480 passes without a warning.
             if (videoType.Width * videoType.Height != (int)pixels)
             {
-                string actual = Text.I($"{videoType.Width}x{videoType.Height}");
-                Log.Warn(Text.I($"Expected {resolution}, but received {actual} instead."));
+                string actual = Txt.I($"{videoType.Width}x{videoType.Height}");
+                Log.Warn(Txt.I($"Expected {resolution}, but received {actual} instead."));
             }
         }
 
@@ -97,7 +97,7 @@ namespace AcsCtt.Core.Tests.Private.Streaming.Private.FilterChain.Filters
             switch (encoding)
             {
                 case Telvonex.MediaStreaming.VideoEncoding.None:
-                    throw new MediaException(Text.I($"Video encoding is defined as '{nameof(Telvonex.MediaStreaming.VideoEncoding.None)}'"));
+                    throw new MediaException(Txt.I($"Video encoding is defined as '{nameof(Telvonex.MediaStreaming.VideoEncoding.None)}'"));
 
                 case Telvonex.MediaStreaming.VideoEncoding.Undefined:
                     throw new MediaException("Video encoding is unknown.");
