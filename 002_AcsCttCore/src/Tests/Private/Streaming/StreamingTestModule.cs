@@ -11,7 +11,6 @@ using Telvonex.Onvif;
 using Server.Common;
 using Server.Streaming.MediaStreamingClient;
 using VideoEncoding = Server.Streaming.MediaStreamingClient.VideoEncoding;
-using VideoProfileException = AcsCtt.Core.Tests.Private.Streaming.MediaProfile.VideoProfileException;
 
 namespace AcsCtt.Core.Tests.Private.Streaming
 {

@@ -11,7 +11,6 @@ using CA.Core.Text;
 using Server.Common;
 using Server.Streaming.MediaStreamingClient;
 using VideoEncoding = Server.Streaming.MediaStreamingClient.VideoEncoding;
-using Log = Telvonex.Core.Logging.Log;
 
 namespace AcsCtt.Core.Tests.Private.Streaming.MediaProfile.Private
 {
