@@ -10,8 +10,6 @@ using Telvonex.Net;
 
 namespace Telvonex.Net
 {
-    using Logger = Telvonex.Core.Logging.Log;
-
     public class DnsLookup : IDnsLookup
     {
         public async Task<IPAddress> GetIpAddressAsync(string hostName, CancellationToken ct)
@@ -33,7 +31,7 @@ namespace Telvonex.Net
             {
                 // Only SocketException is wrapped as ResolveHostNameException; other exceptions
                 // propagate unchanged.
-                Logger.Warn("Unable to look up hostname {0}: {1}", hostName, e);
+                Log.Warn("Unable to look up hostname {0}: {1}", hostName, e);
                 throw new ResolveHostNameException("The provided hostname can not be resolved to an IP address.", e);
             }
 
@@ -41,7 +39,7 @@ namespace Telvonex.Net
             // list only means that no address matches it below.
             if (entry.AddressList.Length == 0)
             {
-                Logger.Warn("List is empty");
+                Log.Warn("List is empty");
                 throw new ResolveHostNameException("The provided hostname can not be resolved to an IP address.");
             }
 
@@ -51,7 +49,7 @@ namespace Telvonex.Net
                 {
                     if (address.Equals(compareAddress))
                     {
-                        Logger.Info("Found match returning local address");
+                        Log.Info("Found match returning local address");
                         return IPAddress.Loopback;
                     }
                 }
@@ -59,11 +57,11 @@ namespace Telvonex.Net
 
             if (entry.AddressList[0] == null || entry.AddressList[0].Equals(IPAddress.None))
             {
-                Logger.Info("Could not resolve address {0}", hostName);
+                Log.Info("Could not resolve address {0}", hostName);
                 throw new ResolveHostNameException("The provided hostname can not be resolved to an IP address.");
             }
 
-            Logger.Info("Returning IP address " + entry.AddressList[0]);
+            Log.Info("Returning IP address " + entry.AddressList[0]);
             return entry.AddressList[0];
         }
     }
