@@ -47,7 +47,7 @@ namespace Telvonex.Net.Ssdp.Private.Server
             searchResponder = searchResponderProvider(new SsdpServerParameters(serverSettings, clients, new Random()));
             // Publishes the description before start, so the page exists once announcements go
             // out. This path must match the page replaced in UpdateXmlDevice.
-            webServer.AddOrUpdatePage("/rootdesc1.xml", XmlFileHelper.SerializeToXmlString(serverSettings.DeviceDescription));
+            webServer.AddOrUpdatePage(SsdpConstants.DescriptionPath, XmlFileHelper.SerializeToXmlString(serverSettings.DeviceDescription));
         }
 
         /// <summary>
@@ -92,7 +92,7 @@ namespace Telvonex.Net.Ssdp.Private.Server
             // Settings are updated as well as the page, because response packets are built from
             // these settings.
             serverSettings.DeviceDescription = device;
-            webServer.AddOrUpdatePage("/rootdesc1.xml", XmlFileHelper.SerializeToXmlString(device));
+            webServer.AddOrUpdatePage(SsdpConstants.DescriptionPath, XmlFileHelper.SerializeToXmlString(device));
 			// Forces an immediate notify so clients notice the change without waiting for the next
 			// interval.
 			notifier.ForceSendNotify();
