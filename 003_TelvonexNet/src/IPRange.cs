@@ -162,7 +162,7 @@ namespace Telvonex.Net
         /// <param name="ipRanges">The ip ranges.</param>
         public static long GetNumberOfAddresses(IEnumerable<IPRange> ipRanges)
         {
-            return ipRanges.Sum(ipRange => (long)ipRange.Length);
+            return ipRanges.Sum(ipRange => ipRange.Length);
         }
 
         /// <summary>

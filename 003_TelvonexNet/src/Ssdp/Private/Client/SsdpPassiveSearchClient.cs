@@ -67,7 +67,7 @@ namespace Telvonex.Net.Ssdp.Private.Client
             }
 
             // Registered after the clients exist so NetworkChanged sees the full list.
-            this.networkChangeNotifications.Register((Action) NetworkChanged);
+            this.networkChangeNotifications.Register(NetworkChanged);
         }
 
         public void StopSearch()
@@ -76,7 +76,7 @@ namespace Telvonex.Net.Ssdp.Private.Client
 
             // Unregistered before disposing so a change notification cannot re-create clients
             // afterwards.
-            this.networkChangeNotifications.Unregister((Action) NetworkChanged);
+            this.networkChangeNotifications.Unregister(NetworkChanged);
             Dispose();
         }
 
