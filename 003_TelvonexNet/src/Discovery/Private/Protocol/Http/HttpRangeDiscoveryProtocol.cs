@@ -66,7 +66,7 @@ namespace Telvonex.Net.Discovery.Private.Protocol.Http
             // tasks at once.
             foreach (var address in ipRange)
             {
-                tasks.Add(this.SearchAddressAsync(address, port, credentials, parameterNames, partialResult, ct)); ;
+                tasks.Add(this.SearchAddressAsync(address, port, credentials, parameterNames, partialResult, ct));
             }
 
             await Task.WhenAll(tasks);
