@@ -25,8 +25,8 @@ namespace Telvonex.Net
 
         public bool IsIpAddress(string address)
         {
-            IPAddress uri;
-            return IPAddress.TryParse(address, out uri);
+            IPAddress ipAddress;
+            return IPAddress.TryParse(address, out ipAddress);
         }
 
         public bool IsLinkLocalIpAddress(string address)
