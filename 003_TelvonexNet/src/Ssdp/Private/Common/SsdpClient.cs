@@ -85,8 +85,8 @@ namespace Telvonex.Net.Ssdp.Private.Common
         public void SendPacket(SsdpPacket packet)
         {
             AssertIsNotDisposed();
-            var stringPacket = packet.ConvertToBytePacket();
-            udpClient.Send(stringPacket, stringPacket.Length, packet.DestinationIPEndPoint);
+            var datagram = packet.ConvertToBytePacket();
+            udpClient.Send(datagram, datagram.Length, packet.DestinationIPEndPoint);
         }
 
         public void JoinMulticastGroup(int searchPacketsTimeToLive, IPAddress multicastAddress)
