@@ -174,7 +174,7 @@ namespace Telvonex.Net.Discovery.Private.Protocol.WsDiscovery
                         {
                             // The uuid comes from the endpoint address and is the same for every
                             // listen URI; it is used as the device identity.
-                            var macAddress = GetUuid(discoveryEndpoint);
+                            var deviceUuid = GetUuid(discoveryEndpoint);
                             string ip = uriAddress.Host;
                             int port = uriAddress.Port;
                             // Only IPv4 listen URIs produce a device; IPv6 and host-name URIs are
@@ -183,7 +183,7 @@ namespace Telvonex.Net.Discovery.Private.Protocol.WsDiscovery
                             {
                                 var device = new DiscoveryDevice(
                                     ApiMode.Onvif,
-                                    new DiscoveryId(macAddress),
+                                    new DiscoveryId(deviceUuid),
                                     null,
                                     new IPEndPoint(IPAddress.Parse(ip), port),
                                     networkInterfaceId,
@@ -267,7 +267,7 @@ namespace Telvonex.Net.Discovery.Private.Protocol.WsDiscovery
 
         private static Uri ParseScopeValue(EndpointDiscoveryMetadata metadata, string scope)
         {
-            return metadata.Scopes.FirstOrDefault(hardware => hardware.ToString().Contains(scope));
+            return metadata.Scopes.FirstOrDefault(scopeUri => scopeUri.ToString().Contains(scope));
         }
 
         private static string GetUuid(EndpointDiscoveryMetadata metadata)
