@@ -89,7 +89,7 @@ namespace Telvonex.Net.Discovery.Private.DiscoveredDeviceCache
             // come from the time source on each add, so a clock that steps back can break that
             // order.
             this.cachedAnnouncements =
-                this.cachedAnnouncements.SkipWhile(device => device.Timestamp < maxAge).ToList();
+                this.cachedAnnouncements.SkipWhile(announcement => announcement.Timestamp < maxAge).ToList();
         }
 
         /// <summary>Gets a copy of this device holding only the announcements that are not older than the specified date.</summary>
@@ -99,7 +99,7 @@ namespace Telvonex.Net.Discovery.Private.DiscoveredDeviceCache
             // list without touching the cache.
             CachedDevice cachedDeviceByAge = new CachedDevice(this.DiscoveryId, this.maxCachedServices);
             cachedDeviceByAge.cachedAnnouncements.AddRange(
-                this.cachedAnnouncements.SkipWhile(device => device.Timestamp < maxAge));
+                this.cachedAnnouncements.SkipWhile(announcement => announcement.Timestamp < maxAge));
 
             return cachedDeviceByAge;
         }

@@ -95,11 +95,11 @@ namespace Telvonex.Net.Discovery.Private.DiscoveredDeviceCache
                 CachedDevice discoveredDevice;
                 // Announcements are stamped with UTC time from the injected source. GetDevices
                 // compares against these stamps, so its maxAge should be UTC as well.
-                var newCacheDevice = new CachedAnnouncement(device, timeSource.GetUtcTime());
+                var newAnnouncement = new CachedAnnouncement(device, timeSource.GetUtcTime());
                 if (this.cachedDevices.TryGetValue(discoveryId, out discoveredDevice))
                 {
                     // Update the device.
-                    discoveredDevice.AddOrUpdate(newCacheDevice);
+                    discoveredDevice.AddOrUpdate(newAnnouncement);
                 }
                 else
                 {
@@ -107,7 +107,7 @@ namespace Telvonex.Net.Discovery.Private.DiscoveredDeviceCache
                     discoveredDevice = new CachedDevice(discoveryId, this.maxResponsesPerDevice);
                     // A fresh device holds one announcement, so it is never added with an empty
                     // list.
-                    discoveredDevice.AddOrUpdate(newCacheDevice);
+                    discoveredDevice.AddOrUpdate(newAnnouncement);
                     this.cachedDevices.Add(discoveryId, discoveredDevice);
                 }
             }
