@@ -180,33 +180,33 @@ namespace Telvonex.Net
             byte[] subnetAdrBytes = subnetMask.GetAddressBytes();
             // BitArray indexes bits from least significant upward, so index 7 is the top bit of
             // the octet.
-            BitArray firstByteBits = new BitArray(new[] { subnetAdrBytes[0] }); // use only the first byte
+            BitArray byteBits = new BitArray(new[] { subnetAdrBytes[0] }); // use only the first byte
 
             // A 16-byte IPv6 value fails the 32-bit length check.
             if (subnetAdrBytes.Length * 8 != 32 || // check if total subnet mask has 32 bits
-                firstByteBits[7] == false)         // check if first bit is 1
+                byteBits[7] == false)              // check if first bit is 1
             {
                 return false;
             }
 
-            // Starts true meaning "no 0 bit seen yet"; despite the name, it flips to false at the
-            // first 0 bit, and any 1 bit after that makes the mask invalid.
-            bool zeroPrecedes = true;
+            // Starts true, as no 0 bit has been seen yet; it flips to false at the first 0 bit, and
+            // any 1 bit after that makes the mask invalid.
+            bool noZeroSeen = true;
             for (int i = 0; i < subnetAdrBytes.Length; i++)
             {
-                firstByteBits = new BitArray(new[] { subnetAdrBytes[i] }); // use only one byte at a time
+                byteBits = new BitArray(new[] { subnetAdrBytes[i] }); // use only one byte at a time
                 
                 // check if zero precedes '1 after 0' and that mask is either 0, 128, 192, 224, 240, 248, 252, 254 or 255 for each byte
                 for (int j = 7; j >= 0; j--)
                 {
-                    if ((firstByteBits[j] && !zeroPrecedes))
+                    if ((byteBits[j] && !noZeroSeen))
                     {
                         return false;
                     }
                     
-                    if (firstByteBits[j] == false)
+                    if (byteBits[j] == false)
                     {
-                        zeroPrecedes = false;
+                        noZeroSeen = false;
                     }
                 }
             }
