@@ -36,7 +36,7 @@ namespace Telvonex.Net.Discovery.Private.Protocol.Bonjour
         /// <summary>
         /// The MAC address is found by searching for this text in the packet.
         /// </summary>
-        private const string MACAddress = "macaddress=";
+        private const string MacAddressKey = "macaddress=";
 
         private const int NameResourceRecordMinLength = 10;
 
@@ -331,12 +331,12 @@ namespace Telvonex.Net.Discovery.Private.Protocol.Bonjour
             // GetString throw, and that is handled as a general failure, not a FormatException.
             var response = Encoding.ASCII.GetString(packet, startOffset, packet.Length - startOffset);
 
-            var index = response.IndexOf(MACAddress, StringComparison.Ordinal);
+            var index = response.IndexOf(MacAddressKey, StringComparison.Ordinal);
 
             if (index != -1)
             {
                 // parse out MAC address here
-                return response.Substring(index + (MACAddress.Length), 12).ToUpperInvariant();
+                return response.Substring(index + (MacAddressKey.Length), 12).ToUpperInvariant();
             }
 
             throw new FormatException("Failed to find a MAC address in the bonjour packet");
