@@ -12,7 +12,7 @@ namespace Telvonex.Net
         /// These characters are left as they are. Space and apostrophe are included, so a space
         /// stays literal when it is not turned into '+'.
         /// </summary>
-        private const string NoQuouting = "ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz0123456789' _.-";
+        private const string NoQuoting = "ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz0123456789' _.-";
         private readonly List<KeyValuePair> parameters = new List<KeyValuePair>();
         private static readonly string[] quoteArray = InitializeQuoteArray();
 
@@ -26,7 +26,7 @@ namespace Telvonex.Net
             for (int i = 0; i < 256; i++)
             {
                 char c = (char)i;
-                if (NoQuouting.IndexOf(c) == -1)
+                if (NoQuoting.IndexOf(c) == -1)
                 {
                     qarr[i] = string.Format(CultureInfo.InvariantCulture, "%{0:x2}", i);
                 }

@@ -66,9 +66,9 @@ namespace Telvonex.Net.Discovery.Private.Protocol.Ssdp
             }
 
             Uri value;
-            bool succeedeed = Uri.TryCreate(element.Value, UriKind.Absolute, out value);
+            bool succeeded = Uri.TryCreate(element.Value, UriKind.Absolute, out value);
 
-            if (!succeedeed)
+            if (!succeeded)
             {
                 return null;
             }
