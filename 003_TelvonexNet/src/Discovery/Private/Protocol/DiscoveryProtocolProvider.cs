@@ -124,7 +124,7 @@ namespace Telvonex.Net.Discovery.Private.Protocol
         {
             return new WsDiscoveryReceiver(
                 networkInterfaceId,
-                (networkInterfaceId2) => new WsDiscoveryClient(networkInterfaceId2),
+                (interfaceId) => new WsDiscoveryClient(interfaceId),
                 discoverTelvonexOnvifCameras,
                 profileSComplianceService);
         }
