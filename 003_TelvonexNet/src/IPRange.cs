@@ -350,13 +350,11 @@ namespace Telvonex.Net
             byte[] rFirst = First.GetAddressBytes();
             byte[] rLast = Last.GetAddressBytes();
 
-            long length =
+            return
                 (rLast[0] - rFirst[0]) * 256L * 256L * 256L +
                 (rLast[1] - rFirst[1]) * 256L * 256L +
                 (rLast[2] - rFirst[2]) * 256L +
                 (rLast[3] - rFirst[3]) + 1;
-
-            return length;
         }
 
         private void ParseRange(string ipRange)
