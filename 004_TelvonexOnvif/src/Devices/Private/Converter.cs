@@ -28,7 +28,7 @@ namespace Telvonex.Onvif.Devices.Private
         /// Only Active and Inactive map; any other value, such as an out-of-range cast, reaches the
         /// throw.
         /// </summary>
-        public static Api.RelayLogicalState ToLogicalState(RelayLogicalState state)
+        public static Api.RelayLogicalState ToApiLogicalState(RelayLogicalState state)
         {
             switch (state)
             {

@@ -107,7 +107,7 @@ namespace Telvonex.Onvif.Devices.Private
             {
                 Log.Debug("SetRelayOutputStateAsync {0}", device);
                 // The logical state is mapped to the protocol's enum before the call.
-                service.SetRelayOutputState(outputId.Token, Converter.ToLogicalState(state));
+                service.SetRelayOutputState(outputId.Token, Converter.ToApiLogicalState(state));
             };
 
             Uri serviceUrl = await GetServiceUrlAsync(device, ct);
