@@ -33,7 +33,7 @@ namespace Telvonex.Onvif.Ptz.Private
         {
             // Logging sits inside the delegate, so it runs each time the wrapper invokes the
             // operation, not when the delegate is built.
-            Func<PTZ, GetNodesResponse> f = service =>
+            Func<PTZ, GetNodesResponse> func = service =>
             {
                 Log.Debug("GetNodesAsync {0}", device);
                 return service.GetNodes(new GetNodesRequest());
@@ -41,13 +41,13 @@ namespace Telvonex.Onvif.Ptz.Private
 
             // The service address is awaited before the call starts, so a failed or cancelled
             // lookup never reaches the device.
-            GetNodesResponse r = await onvif.CallAsync(
-                f,
+            GetNodesResponse response = await onvif.CallAsync(
+                func,
                 await GetServiceUrlAsync(device, ct),
                 device.Credential,
                 ct);
 
-            return Converter.ToPtzInfos(r);
+            return Converter.ToPtzInfos(response);
         }
 
         /// <summary>
@@ -55,36 +55,36 @@ namespace Telvonex.Onvif.Ptz.Private
         /// </summary>
         public async Task<Node> GetNodeAsync(NodeId nodeId, OnvifDevice device, CancellationToken ct)
         {
-            Func<PTZ, PTZNode> f = service =>
+            Func<PTZ, PTZNode> func = service =>
             {
                 Log.Debug("GetNodeAsync {0}", device);
                 return service.GetNode(nodeId.Token);
             };
 
-            PTZNode r = await onvif.CallAsync(
-                f,
+            PTZNode response = await onvif.CallAsync(
+                func,
                 await GetServiceUrlAsync(device, ct),
                 device.Credential,
                 ct);
 
-            return Converter.ToPtzInfo(r);
+            return Converter.ToPtzInfo(response);
         }
 
         public async Task<IReadOnlyList<PtzConfiguration>> GetConfigurationsAsync(OnvifDevice device, CancellationToken ct)
         {
-            Func<PTZ, GetConfigurationsResponse> f = service =>
+            Func<PTZ, GetConfigurationsResponse> func = service =>
             {
                 Log.Debug("GetConfigurationsAsync {0}", device);
                 return service.GetConfigurations(new GetConfigurationsRequest());
             };
 
-            GetConfigurationsResponse r = await onvif.CallAsync(
-                f,
+            GetConfigurationsResponse response = await onvif.CallAsync(
+                func,
                 await GetServiceUrlAsync(device, ct),
                 device.Credential,
                 ct);
 
-            return Converter.ToPtzConfigurations(r);
+            return Converter.ToPtzConfigurations(response);
         }
 
         /// <summary>
@@ -92,19 +92,19 @@ namespace Telvonex.Onvif.Ptz.Private
         /// </summary>
         public async Task<IReadOnlyList<Preset>> GetPresetsAsync(ProfileId profileId, OnvifDevice device, CancellationToken ct)
         {
-            Func<PTZ, GetPresetsResponse> f = service =>
+            Func<PTZ, GetPresetsResponse> func = service =>
             {
                 Log.Debug("GetPresetsAsync {0}", device);
                 return service.GetPresets(new GetPresetsRequest(profileId.Token));
             };
 
-            GetPresetsResponse r = await onvif.CallAsync(
-                f,
+            GetPresetsResponse response = await onvif.CallAsync(
+                func,
                 await GetServiceUrlAsync(device, ct),
                 device.Credential,
                 ct);
 
-            return Converter.ToPresets(r);
+            return Converter.ToPresets(response);
         }
 
         /// <summary>
@@ -113,7 +113,7 @@ namespace Telvonex.Onvif.Ptz.Private
         /// </summary>
         public async Task GoToPresetAsync(ProfileId profileId, PresetId presetId, Speed speed, OnvifDevice device, CancellationToken ct)
         {
-            Action<PTZ> f = service =>
+            Action<PTZ> func = service =>
             {
                 Log.Debug("GoToPresetAsync {0}", device);
                 service.GotoPreset(
@@ -123,7 +123,7 @@ namespace Telvonex.Onvif.Ptz.Private
             };
 
             await onvif.CallAsync(
-                f,
+                func,
                 await GetServiceUrlAsync(device, ct),
                 device.Credential,
                 ct);
@@ -135,7 +135,7 @@ namespace Telvonex.Onvif.Ptz.Private
         /// </summary>
         public async Task AbsoluteMoveAsync(ProfileId profileId, Vector position, Speed speed, OnvifDevice device, CancellationToken ct)
         {
-            Action<PTZ> f = service =>
+            Action<PTZ> func = service =>
             {
                 Log.Debug("AbsoluteMoveAsync {0}", device);
                 service.AbsoluteMove(
@@ -145,7 +145,7 @@ namespace Telvonex.Onvif.Ptz.Private
             };
 
             await onvif.CallAsync(
-                f,
+                func,
                 await GetServiceUrlAsync(device, ct),
                 device.Credential,
                 ct);
@@ -156,7 +156,7 @@ namespace Telvonex.Onvif.Ptz.Private
         /// </summary>
         public async Task RelativeMoveAsync(ProfileId profileId, Vector translation, Speed speed, OnvifDevice device, CancellationToken ct)
         {
-            Action<PTZ> f = service =>
+            Action<PTZ> func = service =>
             {
                 Log.Debug("RelativeMoveAsync {0}", device);
                 service.RelativeMove(
@@ -166,7 +166,7 @@ namespace Telvonex.Onvif.Ptz.Private
             };
 
             await onvif.CallAsync(
-                f,
+                func,
                 await GetServiceUrlAsync(device, ct),
                 device.Credential,
                 ct);
@@ -178,7 +178,7 @@ namespace Telvonex.Onvif.Ptz.Private
         /// </summary>
         public async Task ContinuousMoveAsync(ProfileId profileId, Speed velocity, string timeout, OnvifDevice device, CancellationToken ct)
         {
-            Func<PTZ, ContinuousMoveResponse> f = service =>
+            Func<PTZ, ContinuousMoveResponse> func = service =>
             {
                 Log.Debug("ContinuousMoveAsync {0}", device);
                 return service.ContinuousMove(
@@ -189,7 +189,7 @@ namespace Telvonex.Onvif.Ptz.Private
             };
 
             await onvif.CallAsync(
-                f,
+                func,
                 await GetServiceUrlAsync(device, ct),
                 device.Credential,
                 ct);
@@ -200,7 +200,7 @@ namespace Telvonex.Onvif.Ptz.Private
         /// </summary>
         public async Task StopAsync(ProfileId profileId, bool panTilt, bool zoom, OnvifDevice device, CancellationToken ct)
         {
-            Action<PTZ> f = service =>
+            Action<PTZ> func = service =>
             {
                 Log.Debug("StopAsync {0}", device);
                 service.Stop(
@@ -210,7 +210,7 @@ namespace Telvonex.Onvif.Ptz.Private
             };
 
             await onvif.CallAsync(
-                f,
+                func,
                 await GetServiceUrlAsync(device, ct),
                 device.Credential,
                 ct);
