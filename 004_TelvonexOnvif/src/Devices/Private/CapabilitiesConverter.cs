@@ -51,8 +51,7 @@ namespace Telvonex.Onvif.Devices.Private
         private static Uri GetRelativeUrl(string address)
         {
             var url = new Uri(address);
-            var relativeUrl = new Uri(url.LocalPath, UriKind.Relative);
-            return relativeUrl;
+            return new Uri(url.LocalPath, UriKind.Relative);
         }
     }
 }

@@ -123,9 +123,7 @@ namespace Telvonex.Onvif.Devices.Private
             };
 
             Uri serviceUrl = await GetServiceUrlAsync(device, ct);
-            NetworkGateway response = await onvif.CallAsync(onvifFunc, serviceUrl, device.Credential, ct);
-
-            return response;
+            return await onvif.CallAsync(onvifFunc, serviceUrl, device.Credential, ct);
         }
 
         public async Task<NetworkInterfaceInformation> GetNetworkInterfacesAsync(OnvifDevice device, CancellationToken ct)

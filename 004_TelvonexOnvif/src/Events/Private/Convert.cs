@@ -23,9 +23,7 @@ namespace Telvonex.Onvif.Events.Private
         public static PullMessagesRequest ToPullMessagesRequest(string timeout, int messageLimit)
         {
             // Sends an empty array of extension elements, so no extra request content is added.
-            var request = new PullMessagesRequest(timeout, messageLimit, new System.Xml.XmlElement[0]);
-
-            return request;
+            return new PullMessagesRequest(timeout, messageLimit, new System.Xml.XmlElement[0]);
         }
 
         /// <summary>

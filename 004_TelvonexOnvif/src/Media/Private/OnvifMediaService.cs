@@ -193,8 +193,7 @@ namespace Telvonex.Onvif.Media.Private
                 var response = await onvif.CallAsync(func, serviceUrl, device.Credential, ct);
                 // The result is materialised with ToList, so conversion errors show up here and
                 // not when the caller enumerates.
-                var result = response.Configurations.Select(Converter.ToVideoSourceConfiguration).ToList();
-                return result;
+                return response.Configurations.Select(Converter.ToVideoSourceConfiguration).ToList();
             }
             catch (OnvifResponseException ex)
             {
@@ -214,8 +213,7 @@ namespace Telvonex.Onvif.Media.Private
                 };
                 Uri serviceUrl = await GetServiceUrlAsync(device, ct);
                 var response = await onvif.CallAsync(func, serviceUrl, device.Credential, ct);
-                var result = response.Configurations.Select(Converter.ToInfo).ToList();
-                return result;
+                return response.Configurations.Select(Converter.ToInfo).ToList();
             }
             catch (OnvifResponseException ex)
             {
@@ -237,8 +235,7 @@ namespace Telvonex.Onvif.Media.Private
             };
             Uri serviceUrl = await GetServiceUrlAsync(device, ct);
             var response = await onvif.CallAsync(func, serviceUrl, device.Credential, ct);
-            var result = response.VideoSources.Select(Converter.ToVideoSource).ToList();
-            return result;
+            return response.VideoSources.Select(Converter.ToVideoSource).ToList();
         }
 
         /// <summary>
@@ -254,8 +251,7 @@ namespace Telvonex.Onvif.Media.Private
             };
             Uri serviceUrl = await GetServiceUrlAsync(device, ct);
             var response = await onvif.CallAsync(func, serviceUrl, device.Credential, ct);
-            var result = response.Configurations.Select(Converter.ToVideoSourceConfiguration).ToList();
-            return result;
+            return response.Configurations.Select(Converter.ToVideoSourceConfiguration).ToList();
         }
 
         /// <summary>
@@ -273,8 +269,7 @@ namespace Telvonex.Onvif.Media.Private
                 };
                 Uri serviceUrl = await GetServiceUrlAsync(device, ct);
                 var response = await onvif.CallAsync(func, serviceUrl, device.Credential, ct);
-                var result = response.AudioSources.Select(Converter.ToAudioSource).ToList();
-                return result;
+                return response.AudioSources.Select(Converter.ToAudioSource).ToList();
             }
             catch (OnvifResponseException ex)
             {
@@ -334,8 +329,7 @@ namespace Telvonex.Onvif.Media.Private
                 };
                 Uri serviceUrl = await GetServiceUrlAsync(device, ct);
                 var response = await onvif.CallAsync(func, serviceUrl, device.Credential, ct);
-                var result = response.AudioOutputs.Select(Converter.ToAudioOutputId).ToList();
-                return result;
+                return response.AudioOutputs.Select(Converter.ToAudioOutputId).ToList();
             }
             catch (OnvifResponseException ex)
             {
@@ -365,8 +359,7 @@ namespace Telvonex.Onvif.Media.Private
                 };
                 Uri serviceUrl = await GetServiceUrlAsync(device, ct);
                 var response = await onvif.CallAsync(func, serviceUrl, device.Credential, ct);
-                var result = response.Configurations.Select(Converter.ToInfo).ToList();
-                return result;
+                return response.Configurations.Select(Converter.ToInfo).ToList();
             }
             catch (OnvifResponseException ex)
             {
@@ -395,8 +388,7 @@ namespace Telvonex.Onvif.Media.Private
             };
             Uri serviceUrl = await GetServiceUrlAsync(device, ct);
             var response = await onvif.CallAsync(func, serviceUrl, device.Credential, ct);
-            var result = response.Configurations.Select(Converter.ToInfo).ToList();
-            return result;
+            return response.Configurations.Select(Converter.ToInfo).ToList();
         }
 
         /// <summary>
@@ -465,8 +457,7 @@ namespace Telvonex.Onvif.Media.Private
             };
             Uri serviceUrl = await GetServiceUrlAsync(device, ct);
             var response = await onvif.CallAsync(func, serviceUrl, device.Credential, ct);
-            var result = response.Profiles.Select(Converter.ToProfile).ToList();
-            return result;
+            return response.Profiles.Select(Converter.ToProfile).ToList();
         }
 
         /// <summary>
@@ -679,8 +670,7 @@ namespace Telvonex.Onvif.Media.Private
                 return service.GetVideoEncoderConfiguration(id.Token);
             };
             Uri serviceUrl = await GetServiceUrlAsync(device, ct);
-            var videoEncoderConfiguration = await onvif.CallAsync(func, serviceUrl, device.Credential, ct);
-            return videoEncoderConfiguration;
+            return await onvif.CallAsync(func, serviceUrl, device.Credential, ct);
         }
 
         private async Task<MediaUri> GetStreamUriAsync(OnvifDevice device, ProfileId profileId, StreamSetup streamSetup, CancellationToken ct)
@@ -694,8 +684,7 @@ namespace Telvonex.Onvif.Media.Private
                     return service.GetStreamUri(streamSetup, mediaProfileToken);
                 };
                 Uri serviceUrl = await GetServiceUrlAsync(device, ct);
-                var mediaUri = await onvif.CallAsync(func, serviceUrl, device.Credential, ct);
-                return mediaUri;
+                return await onvif.CallAsync(func, serviceUrl, device.Credential, ct);
             }
             catch (OnvifResponseException ex)
             {
