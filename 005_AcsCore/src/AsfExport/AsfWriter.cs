@@ -84,8 +84,7 @@ namespace AcsCore.AsfExport
         {
             // The writer is only used to probe for the Windows Media Format runtime.
             var fileWriter = new TelvonexFileWriter();
-            var recordingIsSupported = fileWriter.CheckRecordingCapability();
-            return recordingIsSupported;
+            return fileWriter.CheckRecordingCapability();
         }
 
         /// <summary>

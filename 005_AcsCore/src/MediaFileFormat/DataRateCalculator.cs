@@ -89,16 +89,14 @@ namespace AcsCore.MediaFileFormat
 
                 // A timestamp equal to the previous one gives a zero interval and an infinite or
                 // NaN result here.
-                var evaluate = this.CalculateCurrentDataPerSample(size) / secondsSinceLastSample;
-                return evaluate;
+                return this.CalculateCurrentDataPerSample(size) / secondsSinceLastSample;
             }
             else
             {
                 var secondsSinceLastSample = this.GetSecondsSinceLastSample(timestamp);
                 var currentSecondsPerSampleEvelaute = this.CalculateCurrentSecondsPerSample(secondsSinceLastSample);
 
-                var evaluate = this.CalculateCurrentDataPerSample(size) / currentSecondsPerSampleEvelaute;
-                return evaluate;
+                return this.CalculateCurrentDataPerSample(size) / currentSecondsPerSampleEvelaute;
 
             }
 
