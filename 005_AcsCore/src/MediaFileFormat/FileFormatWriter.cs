@@ -376,7 +376,7 @@ namespace AcsCore.MediaFileFormat
                 // start of the section.
                 if (this.lastVideoTime == null && !mediaFrame.IsSyncPoint)
                 {
-                    throw new ArgumentException(string.Format(CultureInfo.InvariantCulture, "First video frame must be sync point.", Array.Empty<object>()), "mediaFrame");
+                    throw new ArgumentException(string.Format(CultureInfo.InvariantCulture, "First video frame must be sync point."), "mediaFrame");
                 }
 
                 if (this.lastVideoTime != null)
