@@ -94,9 +94,9 @@ namespace AcsCore.MediaFileFormat
             else
             {
                 var secondsSinceLastSample = this.GetSecondsSinceLastSample(timestamp);
-                var currentSecondsPerSampleEvelaute = this.CalculateCurrentSecondsPerSample(secondsSinceLastSample);
+                var newCurrentSecondsPerSample = this.CalculateCurrentSecondsPerSample(secondsSinceLastSample);
 
-                return this.CalculateCurrentDataPerSample(size) / currentSecondsPerSampleEvelaute;
+                return this.CalculateCurrentDataPerSample(size) / newCurrentSecondsPerSample;
 
             }
 

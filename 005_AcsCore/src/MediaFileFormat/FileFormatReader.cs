@@ -208,8 +208,8 @@ namespace AcsCore.MediaFileFormat
                     case State.Reading:
                         // Steps backward through the index. Running out of frames also returns end
                         // of stream and goes idle.
-                        var positionOfNextFrame = this.indexNavigator.GetPreviousFrame();
-                        if (positionOfNextFrame == null)
+                        var positionOfPreviousFrame = this.indexNavigator.GetPreviousFrame();
+                        if (positionOfPreviousFrame == null)
                         {
                             this.state = State.Idle;
 
@@ -217,7 +217,7 @@ namespace AcsCore.MediaFileFormat
                         }
                         else
                         {
-                            result = this.ReadMediaFrame(positionOfNextFrame.Value);
+                            result = this.ReadMediaFrame(positionOfPreviousFrame.Value);
                         }
 
                         break;

@@ -89,13 +89,13 @@ namespace AcsCore.MediaFileFormat
 
 				log.Trace("Write {0}", mediaFrame);
 				WriteArgumentChecks(mediaFrame);
-				bool isMediaTypeFrame = mediaTypeFrame != null && mediaFrame.MajorFormat == MajorFormat.MediaType;
+				bool isMediaTypeChange = mediaTypeFrame != null && mediaFrame.MajorFormat == MajorFormat.MediaType;
 				if (mediaFrame.MajorFormat == MajorFormat.MediaType)
 				{
 					mediaTypeFrame = (MediaTypeFrame)mediaFrame;
 				}
 
-				if (isMediaTypeFrame)
+				if (isMediaTypeChange)
 				{
 					log.Info("Breaking files due to change in media type.");
 					recordingStreamProvider.RequestRenewal();
