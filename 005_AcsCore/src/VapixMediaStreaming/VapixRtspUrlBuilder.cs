@@ -53,8 +53,8 @@ namespace AcsCore.VapixMediaStreaming
         {
             // The recording id is inserted without escaping, so it must already be valid in a
             // query string.
-            var metadataUrlParameters = $"recordingid={recordingId}&pull=1";
-            return GetTelvonexMediaUrl(camera, metadataUrlParameters);
+            var playbackUrlParameters = $"recordingid={recordingId}&pull=1";
+            return GetTelvonexMediaUrl(camera, playbackUrlParameters);
         }
 
         /// <summary>

@@ -27,7 +27,7 @@ namespace AcsCore.VapixMediaStreaming.Private
         {
             // Aggregate throws InvalidOperationException when no part was added. One part yields
             // that part alone, and two yield "a=1&b=2".
-            return parts.Aggregate((workingSentence, next) => workingSentence + "&" + next);
+            return parts.Aggregate((query, next) => query + "&" + next);
         }
     }
 }
