@@ -143,13 +143,13 @@ namespace AcsCore.MediaFileFormat
 
                 this.log.Trace("Write {0}", mediaFrame);
 
-                // Runs before the format switch, so MetaData and RGB frames still fail on null,
+                // Runs before the format switch, so Metadata and RGB frames still fail on null,
                 // but skip the order checks.
                 this.WriteArgumentChecks(mediaFrame);
 
                 switch (mediaFrame.MajorFormat)
                 {
-                    case MajorFormat.MetaData:
+                    case MajorFormat.Metadata:
                         return;
                     case MajorFormat.RawVideoRgb24:
                         this.VideoInfo = VideoInfo.FromMediaFrame(mediaFrame);
@@ -347,7 +347,7 @@ namespace AcsCore.MediaFileFormat
                 throw new ArgumentNullException("mediaFrame");
             }
 
-            if (mediaFrame.MajorFormat == MajorFormat.MetaData)
+            if (mediaFrame.MajorFormat == MajorFormat.Metadata)
             {
                 return;
             }

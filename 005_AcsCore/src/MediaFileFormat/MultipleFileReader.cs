@@ -121,7 +121,7 @@ namespace AcsCore.MediaFileFormat
             {
                 if (state != State.Started)
                 {
-                    return MediaFrame.CreateEndOfStreamFrame(EndOfStreamDescription.Reason);
+                    return MediaFrame.CreateEndOfStreamFrame(EndOfStreamDescription.Default);
                 }
 
                 MediaFrame ret;

@@ -112,7 +112,7 @@ namespace AcsCore.MediaFileFormat
 					streamInfoFrame = mediaFrame;
 				}
 
-				if (mediaFrame.MajorFormat == MajorFormat.Control)
+				if (mediaFrame.MajorFormat == MajorFormat.Configuration)
 				{
 					configurationFrame = mediaFrame;
 				}
@@ -270,7 +270,7 @@ namespace AcsCore.MediaFileFormat
 			{
 				throw new ArgumentException("MajorFormat of first frame in section must be MediaType. Found " + mediaFrame.MajorFormat, "mediaFrame");
 			}
-			if (mediaFrame.MajorFormat == MajorFormat.Control && mediaFrame.IsSyncPoint)
+			if (mediaFrame.MajorFormat == MajorFormat.Configuration && mediaFrame.IsSyncPoint)
 			{
 				throw new ArgumentException("Configuration frame must not be sync point.");
 			}

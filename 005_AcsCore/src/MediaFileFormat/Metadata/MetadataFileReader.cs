@@ -383,7 +383,7 @@ namespace AcsCore.MediaFileFormat.Metadata
             if (this.latestFrame != null && this.latestFrame.StartTime == this.currentStopTime)
             {
                 this.CloseFileReader();
-                return MediaFrame.CreateEndOfStreamFrame(EndOfStreamDescription.IntervalEnded);
+                return MediaFrame.CreateEndOfStreamFrame(EndOfStreamDescription.TimeIntervalEnded);
             }
 
             MediaFrame frame;
@@ -416,7 +416,7 @@ namespace AcsCore.MediaFileFormat.Metadata
             if (frame.StartTime > this.currentStopTime)
             {
                 this.CloseFileReader();
-                return MediaFrame.CreateEndOfStreamFrame(EndOfStreamDescription.IntervalEnded);
+                return MediaFrame.CreateEndOfStreamFrame(EndOfStreamDescription.TimeIntervalEnded);
             }
 
             return frame;
