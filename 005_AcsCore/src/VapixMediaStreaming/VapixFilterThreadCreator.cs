@@ -152,7 +152,7 @@ namespace AcsCore.VapixMediaStreaming
                 // HTTP; other encodings, such as JPEG, are rejected here.
                 switch (requestedVideoEncoding)
                 {
-                    case VideoEncoding.MJPEG:
+                    case VideoEncoding.Mjpeg:
                         this.BuildMultipartHttpMjpegFilters(
                             result,
                             camera,

@@ -83,7 +83,7 @@ namespace AcsCore.VapixMediaStreaming
             // HTTP multipart.
             this.VideoConfiguration = new VideoConfiguration(
                 new VideoView(0, false),
-                new VideoEncodingConfiguration(VideoEncoding.MJPEG),
+                new VideoEncodingConfiguration(VideoEncoding.Mjpeg),
                 null,
                 null);
 
