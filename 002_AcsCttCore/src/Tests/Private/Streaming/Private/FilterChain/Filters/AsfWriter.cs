@@ -147,7 +147,7 @@ namespace AcsCtt.Core.Tests.Private.Streaming.Private.FilterChain.Filters
                 return;
             }
 
-            if (mediaFrame.MajorFormat == MajorFormat.Eos)
+            if (mediaFrame.MajorFormat == MajorFormat.EndOfStream)
             {
                 // EOS frame has no data, no need to write
                 return;
