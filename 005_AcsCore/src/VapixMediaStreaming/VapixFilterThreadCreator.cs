@@ -272,11 +272,11 @@ namespace AcsCore.VapixMediaStreaming
             switch (audioRequest)
             {
                 case AudioRequest.AudioRequired:
-                    return new List<AudioEncoding> { AudioEncoding.AAC, AudioEncoding.G711, AudioEncoding.G726, AudioEncoding.Pcm };
+                    return new List<AudioEncoding> { AudioEncoding.Aac, AudioEncoding.G711, AudioEncoding.G726, AudioEncoding.Pcm };
                 case AudioRequest.NoAudio:
                     return new List<AudioEncoding> { AudioEncoding.None };
                 case AudioRequest.Unessential:
-                    return new List<AudioEncoding> { AudioEncoding.None, AudioEncoding.AAC, AudioEncoding.G711, AudioEncoding.G726, AudioEncoding.Pcm };
+                    return new List<AudioEncoding> { AudioEncoding.None, AudioEncoding.Aac, AudioEncoding.G711, AudioEncoding.G726, AudioEncoding.Pcm };
                 default:
                     throw Asserter.FailException("Invalid audio request: {0}", audioRequest);
             }

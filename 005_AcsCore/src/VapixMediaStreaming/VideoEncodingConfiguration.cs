@@ -18,9 +18,9 @@ namespace AcsCore.VapixMediaStreaming
         public VideoEncodingConfiguration(VideoEncoding encoding = VideoEncoding.Default, string resolution = null,
                                           int? compression = null, int? keyFrameInterval = null)
         {
-            // Unknown cannot be turned into a codec parameter. Default is allowed and means no
+            // Undefined cannot be turned into a codec parameter. Default is allowed and means no
             // codec parameter is sent.
-            Parameter.Requires(encoding != VideoEncoding.Unknown);
+            Parameter.Requires(encoding != VideoEncoding.Undefined);
 
             if (compression != null)
             {
