@@ -83,7 +83,7 @@ namespace Tests.AcsCore
         public void MjpegOverHttpStreamsJpegPictures()
         {
             Exception error;
-            var frames = Run(output => creator.Create(output, Camera(), Live(VideoEncoding.MJPEG, "640x360")), out error);
+            var frames = Run(output => creator.Create(output, Camera(), Live(VideoEncoding.Mjpeg, "640x360")), out error);
             AssertVideo(AssertStream(frames, error, MajorFormat.Video), VideoEncoding.Jpeg, 640, 360);
             Assert.All(frames.Skip(1), f => Assert.Equal(new byte[] { 0xFF, 0xD8 }, f.GetData().Take(2)));
         }
@@ -127,7 +127,7 @@ namespace Tests.AcsCore
             Assert.IsAssignableFrom<MediaException>(error);
             Assert.Empty(frames);
 
-            Run(output => creator.Create(output, Camera("wrong"), Live(VideoEncoding.MJPEG, "640x480")), out error, 10);
+            Run(output => creator.Create(output, Camera("wrong"), Live(VideoEncoding.Mjpeg, "640x480")), out error, 10);
             Assert.IsAssignableFrom<MediaException>(error);
         }
 

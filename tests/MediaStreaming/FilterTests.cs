@@ -25,7 +25,7 @@ namespace Tests.MediaStreaming
 
             Assert.Null(error);
             Assert.Equal(new[] { MajorFormat.MediaType, MajorFormat.Video, MajorFormat.EndOfStream }, output.Frames.Select(frame => frame.MajorFormat).ToArray());
-            Assert.Equal(EndOfStreamDescription.IntervalEnded, output.Frames[2].EndOfStreamDescription);
+            Assert.Equal(EndOfStreamDescription.TimeIntervalEnded, output.Frames[2].EndOfStreamDescription);
             Assert.Equal(new[] { 1, 1 }, new[] { output.Starts, output.Stops });
             Assert.Equal("Start EndStreaming", source.Calls);
         }
@@ -123,7 +123,7 @@ namespace Tests.MediaStreaming
             var frame = MediaType(VideoEncoding.H264, AudioEncoding.Aac);
             var read = TelvonexMediaTypeArray.Parse(frame.GetData());
 
-            Assert.Equal(new object[] { VideoEncoding.H264, 640, 480, AudioEncoding.AAC }, new object[] { read.VideoMediaType.VideoEncoding, read.VideoMediaType.Width, read.VideoMediaType.Height, read.AudioMediaType.AudioEncoding });
+            Assert.Equal(new object[] { VideoEncoding.H264, 640, 480, AudioEncoding.Aac }, new object[] { read.VideoMediaType.VideoEncoding, read.VideoMediaType.Width, read.VideoMediaType.Height, read.AudioMediaType.AudioEncoding });
             Assert.True(frame.HasSameContent(new MediaFrame(MajorFormat.MediaType, false, false, T0, new MediaTypeFrame(read).GetData())));
             Assert.False(frame.HasSameContent(MediaType(VideoEncoding.H264, AudioEncoding.None)));
             Assert.Throws<MediaException>(() => TelvonexMediaTypeArray.Parse(frame.GetData().Take(6).ToArray()));
